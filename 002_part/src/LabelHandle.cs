@@ -1,0 +1,38 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using iol;
+
+namespace IOLWrapper
+{
+	public partial class LabelHandle : IDisposable
+	{
+		private unsafe Label* m_Instance;
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		{
+			if (A_0)
+			{
+				this.nw();
+			}
+			else
+			{
+				this.nx();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public unsafe Label* GetInstance()
+		{
+			Label* result = this.m_Instance;
+			GC.KeepAlive(this);
+			return result;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using iol;
+
+namespace IOLWrapper
+{
+	public class ManagedLabel : LabelHandle
+	{
+		public unsafe ManagedLabel(Label* iolLabel) : base(iolLabel)
+		{
+		}
+	}
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Security;
+using System.Threading;
+
+namespace ModuleLoading
+{
+	internal class ModuleUninitializer : Stack
+	{
+		internal static ModuleUninitializer _ModuleUninitializer;
+
+		private static object @lock = new object();
+
+		[SecuritySafeCritical]
+		internal void AddHandler(EventHandler handler)
+		{
+			bool flag = false;
+			try
+			{
+				RuntimeHelpers.PrepareConstrainedRegions();
+				try
+				{
+				}
+				finally
+				{
+					System.Threading.Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+					RuntimeHelpers.PrepareDelegate(handler);
+					this.Push(handler);
+				}
+			}
+			finally
+			{
+				if (flag)
+				{
+					System.Threading.Monitor.Exit(ModuleUninitializer.@lock);
+				}
+			}
+		}
+
+		[SecurityCritical]
+		static ModuleUninitializer()
+		{
+			ModuleUninitializer._ModuleUninitializer = new ModuleUninitializer();
+		}
+
+		[SecuritySafeCritical]
+		private ModuleUninitializer()
+		{
+			EventHandler value = new EventHandler(this.SingletonDomainUnload);
+			AppDomain.CurrentDomain.DomainUnload += value;
+			AppDomain.CurrentDomain.ProcessExit += value;
+		}
+
+		[SecurityCritical]
+		[PrePrepareMethod]
+		private void SingletonDomainUnload(object source, EventArgs arguments)
+		{
+			bool flag = false;
+			try
+			{
+				RuntimeHelpers.PrepareConstrainedRegions();
+				try
+				{
+				}
+				finally
+				{
+					System.Threading.Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+					IEnumerator enumerator = this.GetEnumerator();
+					try
+					{
+						while (enumerator.MoveNext())
+						{
+							((EventHandler)enumerator.Current).Invoke(source, arguments);
+						}
+					}
+					finally
+					{
+						IDisposable disposable = enumerator as IDisposable;
+						if (disposable != null)
+						{
+							disposable.Dispose();
+						}
+					}
+				}
+			}
+			finally
+			{
+				if (flag)
+				{
+					System.Threading.Monitor.Exit(ModuleUninitializer.@lock);
+				}
+			}
+		}
+	}
+}

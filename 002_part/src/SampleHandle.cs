@@ -1,0 +1,43 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using iol;
+
+namespace IOLWrapper
+{
+	public partial class SampleHandle : IDisposable
+	{
+		private unsafe Sample* m_Instance;
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		{
+			if (A_0)
+			{
+				this.oc();
+			}
+			else
+			{
+				this.od();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public unsafe SampleHandle(Sample* instance)
+		{
+			this.m_Instance = instance;
+		}
+
+		public unsafe Sample* GetInstance()
+		{
+			Sample* result = this.m_Instance;
+			GC.KeepAlive(this);
+			return result;
+		}
+	}
+}

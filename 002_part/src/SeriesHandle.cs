@@ -1,0 +1,65 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using iol;
+
+namespace IOLWrapper
+{
+	public class SeriesHandle : IDisposable
+	{
+		private unsafe Series* m_Instance;
+
+		public unsafe SeriesHandle(Series* instance)
+		{
+			this.m_Instance = instance;
+		}
+
+		private unsafe void ReleaseInstance()
+		{
+			Series* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.fy(instance);
+				Module1.delete((void*)instance, 208UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		private unsafe void FinalizeInstance()
+		{
+			Series* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.fy(instance);
+				Module1.delete((void*)instance, 208UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		{
+			if (A_0)
+			{
+				this.ReleaseInstance();
+			}
+			else
+			{
+				this.FinalizeInstance();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public unsafe Series* GetInstance()
+		{
+			Series* result = this.m_Instance;
+			GC.KeepAlive(this);
+			return result;
+		}
+	}
+}

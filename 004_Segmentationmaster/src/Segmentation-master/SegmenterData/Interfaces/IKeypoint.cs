@@ -1,0 +1,9 @@
+namespace SegmenterData.Interfaces
+{
+    public interface IKeypoint
+    {
+        float Weight { get; set; }
+
+        int Diameter { get; set; }
+    }
+}

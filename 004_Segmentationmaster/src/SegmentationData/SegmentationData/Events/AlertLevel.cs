@@ -1,0 +1,11 @@
+namespace SegmentationData.Events
+{
+    public enum AlertLevel
+    {
+        None = 0,
+        Debug,
+        Info,
+        Warning,
+        Error
+    }
+}
