@@ -643,7 +643,7 @@ namespace MLWS
                 return;
             }
 
-            using (var imageToReduce = new OpenCvSharp.Mat(imageFilename, OpenCvSharp.ImreadModes.GrayScale))
+            using (var imageToReduce = new OpenCvSharp.Mat(imageFilename, OpenCvSharp.ImreadModes.Grayscale))
             {
                 var aspectRatioReduced = Math.Round(((double)imageToReduce.Width / imageToReduce.Height), 4);
                 var aspectRatioOrig = Math.Round(((double)resizeWidthTo / resizeHeightTo), 4);
