@@ -55,5 +55,11 @@ namespace IOLWrapper
 			GC.KeepAlive(this);
 			return result;
 		}
+
+
+		public unsafe ImageBufferHandle(k2.@base.Buffer* instance)
+		{
+			this.m_Instance = instance;
+		}
 	}
 }

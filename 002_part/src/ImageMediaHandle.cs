@@ -34,5 +34,32 @@ namespace IOLWrapper
 			GC.KeepAlive(this);
 			return result;
 		}
+
+		private unsafe void nu()
+		{
+			ImageMedia* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.DestroyImageMedia(instance);
+				Module1.delete((void*)instance, 8UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		private unsafe void nv()
+		{
+			ImageMedia* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.DestroyImageMedia(instance);
+				Module1.delete((void*)instance, 8UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		public unsafe ImageMediaHandle(ImageMedia* instance)
+		{
+			this.m_Instance = instance;
+		}
 	}
 }

@@ -34,5 +34,32 @@ namespace IOLWrapper
 			GC.KeepAlive(this);
 			return result;
 		}
+
+		private unsafe void nw()
+		{
+			Label* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.DestroyLabel(instance);
+				Module1.delete((void*)instance, 8UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		private unsafe void nx()
+		{
+			Label* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.DestroyLabel(instance);
+				Module1.delete((void*)instance, 8UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		public unsafe LabelHandle(Label* instance)
+		{
+			this.m_Instance = instance;
+		}
 	}
 }

@@ -72,5 +72,19 @@ namespace IOLWrapper
 		{
 			return new ManagedDateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second);
 		}
+
+		public unsafe ManagedDateTime(int year, int month, int day, int hour, int minute, int second) : base(Module1.NewDateTime(year, month, day, hour, minute, second))
+		{
+		}
+
+		public static ManagedDateTime Now()
+		{
+			return ManagedDateTime.FromSystemDateTime(System.DateTime.UtcNow);
+		}
+
+		public static System.DateTime ToSystemDateTime(ManagedDateTime dateTime)
+		{
+			return new System.DateTime(dateTime.GetYear(), dateTime.GetMonth(), dateTime.GetDay(), dateTime.GetHour(), dateTime.GetMinute(), dateTime.GetSecond());
+		}
 	}
 }

@@ -1,5 +1,6 @@
 using k2.@base;
 using iol;
+using System;
 
 namespace IOLWrapper
 {
@@ -69,6 +70,85 @@ namespace IOLWrapper
 			TYPE_UINT64,
 			TYPE_FLOAT32,
 			TYPE_FLOAT64
+		}
+
+		public unsafe ManagedImageMedia() : base(Module1.NewImageMedia())
+		{
+		}
+
+		public unsafe string getId()
+		{
+			string result = Module1.GetImageMediaId(this.GetInstance());
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		public unsafe ulong sizeX()
+		{
+			ulong result = Module1.GetImageMediaSizeX(this.GetInstance());
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		public unsafe void setSizeX(ulong sizeX)
+		{
+			Module1.SetImageMediaSizeX(this.GetInstance(), sizeX);
+			GC.KeepAlive(this);
+		}
+
+		public unsafe ulong sizeY()
+		{
+			ulong result = Module1.GetImageMediaSizeY(this.GetInstance());
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		public unsafe void setSizeY(ulong sizeY)
+		{
+			Module1.SetImageMediaSizeY(this.GetInstance(), sizeY);
+			GC.KeepAlive(this);
+		}
+
+		public unsafe ColorModelType getColorModelType()
+		{
+			ColorModelType result = (ColorModelType)Module1.GetImageMediaColorModel(this.GetInstance());
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		public unsafe void setColorModelType(ColorModelType colorModelType)
+		{
+			Module1.SetImageMediaColorModel(this.GetInstance(), (int)colorModelType);
+			GC.KeepAlive(this);
+		}
+
+		public unsafe ManagedImageBuffer getImageBuffer()
+		{
+			ManagedImageBuffer result = new ManagedImageBuffer(Module1.GetImageMediaBuffer(this.GetInstance()));
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		public unsafe void setImageBuffer(ManagedImageBuffer imageBuffer)
+		{
+			Module1.SetImageMediaBuffer(this.GetInstance(), imageBuffer.GetInstance());
+			GC.KeepAlive(this);
+		}
+
+		public unsafe PrimitiveType getPrimitiveType()
+		{
+			PrimType* t = Module1.GetImageMediaPrimType(this.GetInstance());
+			PrimitiveType result = (PrimitiveType)(*(long*)t);
+			Module1.delete((void*)t, 8UL);
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		public unsafe void setPrimitiveType(PrimitiveType primitiveType)
+		{
+			PrimType t;
+			Module1.SetImageMediaPrimType(this.GetInstance(), ManagedImageMedia.mapToK2BaseType(&t, primitiveType));
+			GC.KeepAlive(this);
 		}
 	}
 }

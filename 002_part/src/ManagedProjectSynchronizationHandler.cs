@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System;
 
 namespace IOLWrapper
 {
@@ -30,6 +31,13 @@ namespace IOLWrapper
 			{
 				this.synchro_.SynchronizationProgress = value;
 			}
+		}
+
+		public unsafe ManagedProjectSynchronizationHandler(IProgressSynchronization synchro) : base(Module1.NewSynchronizationHandler())
+		{
+			this.synchro_ = synchro;
+			Module1.SetSynchronizationHandler(this.GetInstance(), this);
+			GC.KeepAlive(this);
 		}
 	}
 }

@@ -1,4 +1,6 @@
 using System.Runtime.InteropServices;
+using System;
+using iol;
 
 namespace IOLWrapper
 {
@@ -8,6 +10,17 @@ namespace IOLWrapper
 		public unsafe bool isSuccessful()
 		{
 			return *(byte*)this.GetInstance() != 0;
+		}
+
+		public unsafe ManagedResponse(Response* iolResponse) : base(iolResponse)
+		{
+		}
+
+		public unsafe string errorMessage()
+		{
+			string result = Module1.GetResponseMessage(this.GetInstance());
+			GC.KeepAlive(this);
+			return result;
 		}
 	}
 }

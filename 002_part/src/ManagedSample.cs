@@ -1,4 +1,5 @@
 using iol;
+using System;
 
 namespace IOLWrapper
 {
@@ -6,6 +7,13 @@ namespace IOLWrapper
 	{
 		public unsafe ManagedSample(Sample* iolSample) : base(iolSample)
 		{
+		}
+
+		public unsafe string getName()
+		{
+			string result = Module1.GetSampleName(this.GetInstance());
+			GC.KeepAlive(this);
+			return result;
 		}
 	}
 }

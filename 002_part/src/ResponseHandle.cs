@@ -34,5 +34,32 @@ namespace IOLWrapper
 			this.Dispose(true);
 			GC.SuppressFinalize(this);
 		}
+
+		private unsafe void oa()
+		{
+			Response* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.DestroyResponse(instance);
+				Module1.delete((void*)instance, 16UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		private unsafe void ob()
+		{
+			Response* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.DestroyResponse(instance);
+				Module1.delete((void*)instance, 16UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		public unsafe ResponseHandle(Response* instance)
+		{
+			this.m_Instance = instance;
+		}
 	}
 }

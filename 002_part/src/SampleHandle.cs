@@ -39,5 +39,27 @@ namespace IOLWrapper
 			GC.KeepAlive(this);
 			return result;
 		}
+
+		private unsafe void oc()
+		{
+			Sample* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.DestroySample(instance);
+				Module1.delete((void*)instance, 8UL);
+			}
+			GC.KeepAlive(this);
+		}
+
+		private unsafe void od()
+		{
+			Sample* instance = this.m_Instance;
+			if (instance != null)
+			{
+				Module1.DestroySample(instance);
+				Module1.delete((void*)instance, 8UL);
+			}
+			GC.KeepAlive(this);
+		}
 	}
 }
