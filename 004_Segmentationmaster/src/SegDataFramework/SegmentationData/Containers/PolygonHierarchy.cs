@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using System.Xml.Serialization;
 
 namespace SegmentationData.Containers
 {
@@ -12,6 +13,7 @@ namespace SegmentationData.Containers
     {
         public List<PolygonHierarchy> Children { get; set; } = new List<PolygonHierarchy>();
         public PointCollection PolygonPoints { get; set; } = new PointCollection();
+        [XmlIgnore]
         public PolygonHierarchy Parent { get; set; }
         public PolygonHierarchy() { }
 
@@ -45,7 +47,7 @@ namespace SegmentationData.Containers
             }
         }
 
-        public void ToOpenCV(List<PointCollection> points, List<HierarchyIndex> heirarachy, int parent)
+        public void ToOpenCV(List<PointCollection> points, List<HierarchyIndex> heirarachy, int parent = -1)
         {
             int previous = -1;
             int next = points.Count + 1;

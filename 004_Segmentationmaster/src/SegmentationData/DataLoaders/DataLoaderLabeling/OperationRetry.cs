@@ -1,4 +1,4 @@
-using ZALVEZAWrapper;
+using IOLWrapper;
 using SegmentationData.Exceptions;
 using System;
 using System.Threading;
@@ -43,7 +43,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
 
                     return action();
                 }
-                catch (ZALVEZAException e)
+                catch (IOLException e)
                 {
                     Console.WriteLine("Failed to do action. Attempt: {0}. Exep: {1}", i,e.Message);
                 }

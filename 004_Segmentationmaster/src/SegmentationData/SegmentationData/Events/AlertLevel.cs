@@ -4,8 +4,12 @@ namespace SegmentationData.Events
     {
         None = 0,
         Debug,
-        Info,
+        Information,
         Warning,
-        Error
+        Error,
+        Critical,
+        Verbose,
+        Success,
+        errorPopOut
     }
 }

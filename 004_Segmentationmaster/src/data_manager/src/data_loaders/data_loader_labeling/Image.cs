@@ -54,7 +54,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                 dpiX = 96;
                 dpiY = 96;
 
-                if (ManagedImageMedia.getColorModelType() == ManagedImageMedia.ColorModelType.O_8) 
+                if (ManagedImageMedia.getColorModelType() == ManagedImageMedia.ColorModelType.GRAY) 
                 {
                     RawData = ManagedImageMedia.getImageBuffer().getData();
 
@@ -66,7 +66,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                 LastUpdated = ManagedDateTime.ToSystemDateTime(managedImage.getLastUpdated());
                 CreationDate = ManagedDateTime.ToSystemDateTime(managedImage.getCreationDate());
 
-                Status = managedImage.getImageStatus();
+                Status = (ImageStatus)Array.IndexOf(Enum.GetValues(typeof(ManagedImage.Status)), managedImage.getImageStatus()); // flags 1, 2, 4, 8 to 0..3
             }
             catch (OperationTimeoutException)
             {
@@ -79,27 +79,27 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
 
         private static (byte[], ManagedImageMedia.PrimitiveType) ConvertToSupportedFormat(byte[] rawData, int pixelHeight, int pixelWidth, ManagedImageMedia.PrimitiveType primitiveType)
         {
-            if (primitiveType == ManagedImageMedia.PrimitiveType.U8 ||
-                primitiveType == ManagedImageMedia.PrimitiveType.U16)
+            if (primitiveType == ManagedImageMedia.PrimitiveType.TYPE_UINT8 ||
+                primitiveType == ManagedImageMedia.PrimitiveType.TYPE_UINT16)
             {
                 return (rawData, primitiveType);
             }
-            else if (primitiveType == ManagedImageMedia.PrimitiveType.S8)
+            else if (primitiveType == ManagedImageMedia.PrimitiveType.TYPE_INT8)
             {
-                return (ConvertRawFormat(rawData, pixelHeight, pixelWidth, MatType.CV_8SC1, MatType.CV_8UC1, 1, 127.5), ManagedImageMedia.PrimitiveType.U8);
+                return (ConvertRawFormat(rawData, pixelHeight, pixelWidth, MatType.CV_8SC1, MatType.CV_8UC1, 1, 127.5), ManagedImageMedia.PrimitiveType.TYPE_UINT8);
             }
-            else if (primitiveType == ManagedImageMedia.PrimitiveType.S16)
+            else if (primitiveType == ManagedImageMedia.PrimitiveType.TYPE_INT16)
             {
-                return (ConvertRawFormat(rawData, pixelHeight, pixelWidth, MatType.CV_16SC1, MatType.CV_16UC1, 1, 32767.5), ManagedImageMedia.PrimitiveType.U16);
+                return (ConvertRawFormat(rawData, pixelHeight, pixelWidth, MatType.CV_16SC1, MatType.CV_16UC1, 1, 32767.5), ManagedImageMedia.PrimitiveType.TYPE_UINT16);
             }
-            else if (primitiveType == ManagedImageMedia.PrimitiveType.S32)
+            else if (primitiveType == ManagedImageMedia.PrimitiveType.TYPE_INT32)
             {
-                return (ConvertRawFormat(rawData, pixelHeight, pixelWidth, MatType.CV_32SC1, MatType.CV_16UC1, 1.5258556235409006e-05, 32767), ManagedImageMedia.PrimitiveType.U16);
+                return (ConvertRawFormat(rawData, pixelHeight, pixelWidth, MatType.CV_32SC1, MatType.CV_16UC1, 1.5258556235409006e-05, 32767), ManagedImageMedia.PrimitiveType.TYPE_UINT16);
             }
-            else if (primitiveType == ManagedImageMedia.PrimitiveType.U32)
+            else if (primitiveType == ManagedImageMedia.PrimitiveType.TYPE_UINT32)
             {
                 // Our best approach for unsigned 32 bit to unsigned 16 bit conversion. Results in a great loss of information.
-                Mat mat32 = new Mat(pixelHeight, pixelWidth, MatType.CV_32SC1, rawData);
+                Mat mat32 = Mat.FromPixelData(pixelHeight, pixelWidth, MatType.CV_32SC1, rawData);
                 Mat mat16 = new Mat(pixelHeight, pixelWidth, MatType.CV_16UC1);
 
                 Mat.Indexer<int> data32 = mat32.GetGenericIndexer<int>();
@@ -118,11 +118,11 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                 var rawData16 = new byte[bufferSize];
                 Marshal.Copy(mat16.Data, rawData16, 0, bufferSize);
 
-                return (rawData16, ManagedImageMedia.PrimitiveType.U16);
+                return (rawData16, ManagedImageMedia.PrimitiveType.TYPE_UINT16);
             }
             else 
             {
-                return (rawData, ManagedImageMedia.PrimitiveType.U32);
+                return (rawData, ManagedImageMedia.PrimitiveType.TYPE_UINT32);
             }
         }
 
@@ -132,7 +132,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
          */
         private static byte[] ConvertRawFormat(byte[] rawData, int pixelHeight, int pixelWidth, MatType inputMatType, MatType outputMatType, double alpha = 1, double beta = 0)
         {
-            Mat matUnsigned = new Mat(pixelHeight, pixelWidth, inputMatType, rawData);
+            Mat matUnsigned = Mat.FromPixelData(pixelHeight, pixelWidth, inputMatType, rawData);
             Mat matSigned = new Mat(pixelHeight, pixelWidth, outputMatType);
             matUnsigned.ConvertTo(matSigned, outputMatType, alpha, beta);
             matUnsigned.Dispose();
@@ -211,11 +211,11 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
 
         private PixelFormat getPixelFormatFromImageMedia(ManagedImageMedia.PrimitiveType primitiveType)
         {
-            if (primitiveType == ManagedImageMedia.PrimitiveType.U8)
+            if (primitiveType == ManagedImageMedia.PrimitiveType.TYPE_UINT8)
             {
                 return PixelFormats.Gray8;
             }
-            else if (primitiveType == ManagedImageMedia.PrimitiveType.U16)
+            else if (primitiveType == ManagedImageMedia.PrimitiveType.TYPE_UINT16)
             {
                 return PixelFormats.Gray16;
             }

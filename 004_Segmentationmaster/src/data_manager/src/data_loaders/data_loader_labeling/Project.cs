@@ -70,6 +70,16 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
             }
         }
 
+        public bool CheckValidity()
+        {
+            return SeriesList.Count > 0;
+        }
+
+        public void AddSeries(ISeries series)
+        {
+            SeriesList.Add(series);
+        }
+
         public IImage GetImage(string imageId)
         {
             ManagedImage managedImage = null;
@@ -142,7 +152,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
             }
             Image image = new Image(managedProject, managedImage);
 
-            if (image.PrimitiveType != ManagedImageMedia.PrimitiveType.U8)
+            if (image.PrimitiveType != ManagedImageMedia.PrimitiveType.TYPE_UINT8)
             {
                 throw new ImageLoadingException("Label image must be 8-bit unsigned int (grayscale).");
             }

@@ -102,19 +102,19 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                 {
                     if (ex is UnauthorizedAccessException)
                     {
-                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, "Error restoring the data collection, permission denied"));
+                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection, permission denied"));
                     }
                     else if (ex is IOException || ex is ArgumentException || ex is ArgumentNullException || ex is NotSupportedException)
                     {
-                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, "Error restoring the data collection"));
+                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection"));
                     }
                     else if (ex is PathTooLongException)
                     {
-                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, "Error restoring the data collection, the path is too long"));
+                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection, the path is too long"));
                     }
                     else if (ex is DirectoryNotFoundException || ex is FileNotFoundException)
                     {
-                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, "Error restoring the data collection, the directory of file " + databaseFile + " cannot be found"));
+                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection, the directory of file " + databaseFile + " cannot be found"));
                     }
                     else throw;
                 }

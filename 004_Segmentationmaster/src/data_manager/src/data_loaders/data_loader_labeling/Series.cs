@@ -1,7 +1,6 @@
 using IOLWrapper;
 using SegmentationData.Exceptions;
 using SegmentationData.Interfaces;
-using SegmenterData.Enums;
 using SegmenterData.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -130,8 +129,8 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
             IOLWrapper.ManagedImageMedia managedImageMedia = new IOLWrapper.ManagedImageMedia();
             managedImageMedia.setSizeX((ulong)loaderImage.PixelWidth);
             managedImageMedia.setSizeY((ulong)loaderImage.PixelHeight);
-            managedImageMedia.setColorModelType(ManagedImageMedia.ColorModelType.O_8);
-            managedImageMedia.setPrimitiveType(ManagedImageMedia.PrimitiveType.U8);
+            managedImageMedia.setColorModelType(ManagedImageMedia.ColorModelType.GRAY);
+            managedImageMedia.setPrimitiveType(ManagedImageMedia.PrimitiveType.TYPE_UINT8);
             managedImageMedia.setImageBuffer(imgBuffer);
 
             IOLWrapper.ManagedImage managedImage = new IOLWrapper.ManagedImage();

@@ -37,7 +37,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
         public WriteableLabelImage(IOLWrapper.ManagedProject managedProject, IOLWrapper.ManagedImage managedImage)
         : base(managedProject, managedImage)
         {
-            if (ManagedImageMedia.getPrimitiveType() != ManagedImageMedia.PrimitiveType.U8)
+            if (ManagedImageMedia.getPrimitiveType() != ManagedImageMedia.PrimitiveType.TYPE_UINT8)
             {
                 throw new ImageLoadingException("Label image should only be 8-bit unsigned");
             }
@@ -49,7 +49,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
             IImage sourceImage,
             string name,
             int width,
-            int height) : base(imageBytes, sourceImage, name, width, height, ManagedImageMedia.PrimitiveType.U8)
+            int height) : base(imageBytes, sourceImage, name, width, height, ManagedImageMedia.PrimitiveType.TYPE_UINT8)
         {
             isInitialized = true;
             UpdateBitmap();

@@ -1,0 +1,15 @@
+using SegmentationData.Interfaces;
+using System;
+
+namespace SegmentationData.Exceptions
+{
+    public class CreateSeriesException : Exception
+    {
+        public CreateSeriesException(string message, IProject project) : base(message)
+        {
+            Project = project;
+        }
+
+        public IProject Project { get; }
+    }
+}

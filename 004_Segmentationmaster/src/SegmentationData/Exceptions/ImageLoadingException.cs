@@ -1,0 +1,11 @@
+using System;
+
+namespace SegmentationData.Exceptions
+{
+    public class ImageLoadingException : Exception
+    {
+        public ImageLoadingException(string message) : base(message)
+        {
+        }
+    }
+}

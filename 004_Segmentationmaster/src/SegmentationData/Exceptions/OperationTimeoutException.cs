@@ -1,0 +1,11 @@
+using System;
+
+namespace SegmentationData.Exceptions
+{
+    public class OperationTimeoutException : Exception
+    {
+        public OperationTimeoutException(string message) : base(message)
+        {
+        }
+    }
+}

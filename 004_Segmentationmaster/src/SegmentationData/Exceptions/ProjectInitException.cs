@@ -1,0 +1,15 @@
+using SegmentationData.Interfaces;
+using System;
+
+namespace SegmentationData.Exceptions
+{
+    public class ProjectInitException : Exception
+    {
+        public ProjectInitException(string message, IProject project) : base(message)
+        {
+            Project = project;
+        }
+
+        public IProject Project { get; }
+    }
+}

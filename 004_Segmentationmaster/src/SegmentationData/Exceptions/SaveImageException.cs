@@ -1,0 +1,11 @@
+using System;
+
+namespace SegmentationData.Exceptions
+{
+    public class SaveImageException : Exception
+    {
+        public SaveImageException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmentationData.Events
+{
+    public class ImageListEvent
+    {
+        public int ImageCount { get; set; }
+    }
+}

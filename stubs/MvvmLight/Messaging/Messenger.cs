@@ -1,0 +1,48 @@
+// Stand-in for GalaSoft.MvvmLight.Messaging.Messenger (MvvmLightLibs): registration and delivery by message type.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GalaSoft.MvvmLight.Messaging
+{
+    public class Messenger
+    {
+        private static readonly object CreationLock = new object();
+        private static Messenger defaultInstance;
+
+        private readonly List<(Type MessageType, object Recipient, Delegate Action)> registrations = new List<(Type, object, Delegate)>();
+
+        public static Messenger Default
+        {
+            get
+            {
+                lock (CreationLock)
+                {
+                    return defaultInstance ?? (defaultInstance = new Messenger());
+                }
+            }
+        }
+
+        public void Register<TMessage>(object recipient, Action<TMessage> action, bool keepTargetAlive = false)
+        {
+            lock (registrations)
+            {
+                registrations.Add((typeof(TMessage), recipient, action));
+            }
+        }
+
+        public void Send<TMessage>(TMessage message)
+        {
+            List<Delegate> actions;
+            lock (registrations)
+            {
+                actions = registrations.Where(r => r.MessageType == typeof(TMessage)).Select(r => r.Action).ToList();
+            }
+
+            foreach (Action<TMessage> action in actions)
+            {
+                action(message);
+            }
+        }
+    }
+}
