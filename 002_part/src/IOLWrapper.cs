@@ -46,6 +46,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~NativeDateTimeHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

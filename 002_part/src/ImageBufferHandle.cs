@@ -43,6 +43,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~ImageBufferHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

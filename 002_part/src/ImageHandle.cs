@@ -44,6 +44,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~ImageHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

@@ -22,6 +22,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~LabelHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

@@ -77,6 +77,7 @@ namespace IOLWrapper
 		public unsafe void setCreationDate(ManagedDateTime creationDate)
 		{
 			Module1.SetImageCreationDate(this.GetInstance(), creationDate.GetInstance());
+			GC.KeepAlive(creationDate);
 			GC.KeepAlive(this);
 		}
 
@@ -90,6 +91,7 @@ namespace IOLWrapper
 		public unsafe void setLastUpdated(ManagedDateTime lastUpdated)
 		{
 			Module1.SetImageLastUpdated(this.GetInstance(), lastUpdated.GetInstance());
+			GC.KeepAlive(lastUpdated);
 			GC.KeepAlive(this);
 		}
 

@@ -132,6 +132,7 @@ namespace IOLWrapper
 		public unsafe void setImageBuffer(ManagedImageBuffer imageBuffer)
 		{
 			Module1.SetImageMediaBuffer(this.GetInstance(), imageBuffer.GetInstance());
+			GC.KeepAlive(imageBuffer);
 			GC.KeepAlive(this);
 		}
 

@@ -44,6 +44,7 @@ namespace IOLWrapper
 		public unsafe void setCreationDate(ManagedDateTime creationDate)
 		{
 			Module1.SetSeriesCreationDate(this.GetInstance(), creationDate.GetInstance());
+			GC.KeepAlive(creationDate);
 			GC.KeepAlive(this);
 		}
 

@@ -42,6 +42,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~ProjectHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

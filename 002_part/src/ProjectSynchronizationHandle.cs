@@ -49,6 +49,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~ProjectSynchronizationHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

@@ -29,6 +29,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~ResponseHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

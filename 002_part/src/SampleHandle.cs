@@ -22,6 +22,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~SampleHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

@@ -49,6 +49,11 @@ namespace IOLWrapper
 			}
 		}
 
+		~SeriesHandle()
+		{
+			this.Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			this.Dispose(true);

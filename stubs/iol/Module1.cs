@@ -246,7 +246,8 @@ internal static unsafe class Module1
 
 	public static ProjectSynchronizationHandlerImpl* NewSynchronizationHandler() => New(new ProjectSynchronizationHandlerImpl());
 
-	public static void SetSynchronizationHandler(ProjectSynchronizationHandlerImpl* impl, IOLWrapper.ManagedProjectSynchronizationHandler handler) => impl->handler = Hold(handler);
+	public static void SetSynchronizationHandler(ProjectSynchronizationHandlerImpl* impl, IOLWrapper.ManagedProjectSynchronizationHandler handler) =>
+		impl->handler = GCHandle.ToIntPtr(GCHandle.Alloc(handler, GCHandleType.Weak));
 
 	private static bool Synchronize(ProjectRecord project, ProjectSynchronizationHandlerImpl* impl)
 	{

@@ -157,7 +157,7 @@ namespace iol.details
 				if (samples == 1 && (bits == 8 || bits == 16) && !tiff.IsTiled())
 				{
 					int stride = width * bits / 8;
-					media.PrimType = bits == 8 ? 6L : 7L;
+					media.PrimType = bits == 8 ? 6L : 7L; // k2 primitive types uint8 and uint16
 					media.Data = new byte[stride * height];
 					byte[] line = new byte[tiff.ScanlineSize()];
 					for (int y = 0; y < height; y++)
@@ -170,7 +170,7 @@ namespace iol.details
 				{
 					int[] rgba = new int[width * height];
 					tiff.ReadRGBAImageOriented(width, height, rgba, Orientation.TOPLEFT);
-					media.PrimType = 6L;
+					media.PrimType = 6L; // uint8
 					media.Data = rgba.Select(p => (byte)((Tiff.GetR(p) * 299 + Tiff.GetG(p) * 587 + Tiff.GetB(p) * 114) / 1000)).ToArray();
 				}
 				return media;
