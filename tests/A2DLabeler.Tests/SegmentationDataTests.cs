@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Linq;
+using BitMiracle.LibTiff.Classic;
+using IOLWrapper;
+using SegmentationData.DataLoaders.DataLoaderLabeling;
+using SegmentationData.Exceptions;
+using SegmentationData.Interfaces;
+using Xunit;
+
+namespace A2DLabeler.Tests
+{
+    public class SegmentationDataTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "segdata-" + Guid.NewGuid());
+        private readonly ProjectBrowser browser = new ProjectBrowser();
+
+        public SegmentationDataTests() => Directory.CreateDirectory(folder);
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        private class Progress : IProgressSynchronization
+        {
+            public bool IsSynchronizationCanceled { get; set; }
+            public double SynchronizationProgress { get; set; }
+        }
+
+        private void WriteTiff(string name)
+        {
+            using (Tiff tiff = Tiff.Open(Path.Combine(folder, name), "w"))
+            {
+                tiff.SetField(TiffTag.IMAGEWIDTH, 2);
+                tiff.SetField(TiffTag.IMAGELENGTH, 1);
+                tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
+                tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
+                tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
+                tiff.WriteScanline(new byte[] { 10, 20 }, 0);
+            }
+        }
+
+        private static ISeries GraySeries(IProject project) => project.SeriesList.Single(s => s.DeviceSegments.Count == 0);
+
+        [Fact]
+        public void CreateProject_FindsTheGrayscaleSeriesOfTheImages()
+        {
+            WriteTiff("a.tif");
+            WriteTiff("b.tif");
+
+            IProject project = browser.CreateProject(folder, new Progress());
+
+            Assert.True(browser.ProjectExists(folder));
+            ISeries gray = Assert.Single(project.SeriesList);
+            Assert.Null(gray.SourceSeries);
+            Assert.Equal(2, gray.Images.Count);
+            Assert.True(project.CheckValidity());
+        }
+
+        [Fact]
+        public void CreateProject_OnAFolderWithNoImages_HasNoSeries()
+        {
+            IProject project = browser.CreateProject(folder, new Progress());
+
+            Assert.Empty(project.SeriesList);
+            Assert.False(project.CheckValidity());
+        }
+
+        [Fact]
+        public void OpenProject_OnAFolderThatIsNoDataCollection_ThrowsProjectInitException()
+        {
+            WriteTiff("a.tif");
+
+            Assert.False(browser.ProjectExists(folder));
+            Assert.Throws<ProjectInitException>(() => browser.OpenProject(folder));
+        }
+
+        [Fact]
+        public void CreateSeries_FromASourceSeries_IsListedAndKeptInTheCollection()
+        {
+            WriteTiff("a.tif");
+            IProject project = browser.CreateProject(folder, new Progress());
+
+            ISeries labeled = project.CreateSeries("Labeled", GraySeries(project));
+
+            Assert.Contains(labeled, project.SeriesList);
+            Assert.Equal("Grayscale", labeled.SourceSeries.Name);
+            labeled.Description = "cells";
+            IProject reopened = browser.OpenProject(folder);
+            Assert.Equal(2, reopened.SeriesList.Count);
+            Assert.Equal("Labeled", reopened.CurrentSeries.Name);
+            Assert.Equal("cells", reopened.CurrentSeries.Description);
+            Assert.Equal("Grayscale", reopened.CurrentSeries.SourceSeries.Name);
+        }
+
+        [Fact]
+        public void SynchronizeProject_PicksUpAnImageAddedToTheFolder()
+        {
+            WriteTiff("a.tif");
+            browser.CreateProject(folder, new Progress());
+            WriteTiff("b.tif");
+
+            browser.SynchronizeProject(folder, new Progress());
+
+            Assert.Equal(2, GraySeries(browser.OpenProject(folder)).Images.Count);
+        }
+
+        [Fact]
+        public void OperationRetry_ReturnsTheFirstSuccess()
+        {
+            int calls = 0;
+
+            int result = OperationRetry.Do(() => ++calls < 3 ? throw new IOLException("busy") : calls, TimeSpan.Zero, 5);
+
+            Assert.Equal(3, result);
+            Assert.Equal(3, calls);
+        }
+
+        [Fact]
+        public void OperationRetry_ThrowsOperationTimeoutExceptionAfterTheLastFailedAttempt()
+        {
+            int calls = 0;
+
+            Assert.Throws<OperationTimeoutException>(() => OperationRetry.Do(() => { calls++; throw new IOLException("busy"); }, TimeSpan.Zero, 2));
+            Assert.Equal(2, calls);
+        }
+    }
+}
