@@ -102,7 +102,7 @@ namespace SegmenterZoom.ViewModel
             if (trainingCompletedEvent.IsSuccessful)
             {
                 File.WriteAllText(localAppDataFlagFileName, "Data");
-                Messenger.Default.Send(new NotificationEvent(SegmentationData.Events.AlertLevel.Info, 
+                Messenger.Default.Send(new NotificationEvent(SegmentationData.Events.AlertLevel.Information, 
                     "Please restart the application to refresh segmentation images."));
             }
         }

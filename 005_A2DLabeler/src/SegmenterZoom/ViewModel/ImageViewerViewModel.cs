@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows.Media;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using SegmentationData.Global;
 using SegmenterZoom.Events;
 using System.Windows;
 using System.Collections.ObjectModel;

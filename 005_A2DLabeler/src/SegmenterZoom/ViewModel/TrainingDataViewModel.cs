@@ -67,7 +67,7 @@ namespace SegmenterZoom.ViewModel
             this.trainingParameters.DropoutKeep = global::SegmenterZoom.Properties.Settings.Default.DropoutKeep;
             this.trainingParameters.KeypointMixPenalty = (float)global::SegmenterZoom.Properties.Settings.Default.KeypointMixPenalty;
             this.trainingParameters.EarlyStoppingAveraging = global::SegmenterZoom.Properties.Settings.Default.EarlyStoppingAveraging;
-            this.trainingParameters.EarlyStoppingDelta = (float)global::SegmenterZoom.Properties.Settings.Default.EarlyStoppingDelta;
+            this.trainingParameters.EarlyStoppingDelta = (int)global::SegmenterZoom.Properties.Settings.Default.EarlyStoppingDelta;
             this.trainingParameters.BatchSize = global::SegmenterZoom.Properties.Settings.Default.BatchSize;
 
             this.augmentationParameters.AugmentBrightness = global::SegmenterZoom.Properties.Settings.Default.AugmentBrightness;

@@ -1,18 +1,11 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using LabelerZoom.Events;
-using LabelerZoom.WizardWrapper.ViewModel;
 using SegmenterZoom.Events;
 using SegmenterZoom.Utilities;
 using SegmenterZoom.ViewModel;
-using SegmenterZoom.ViewModel.Dialogs.IOL;
-using SegmenterZoom.WizardWrapper.ViewModel;
-using SegmenterZoom.WizardWrapper.ViewModel.DialogViewModels;
-using SegmenterZoom.WizardWrapper.ViewModel.EmbeddedDialogViewModels;
 using SegmentationData.DataLoaders;
 using SegmentationData.DataLoaders.DataLoaderLabeling;
 using SegmentationData.Events;
-using SegmentationData.Trainer;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,8 +14,8 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using UnifiedUI.ViewModels;
-using UnifiedUI.ViewModels.Commands;
+using Cursor = SegmenterZoom.Utilities.Cursor;
+using DataLoaderLabeling = SegmentationData.DataLoaders.DataLoaderLabeling;
 
 namespace SegmenterZoom.ViewModel
 {
@@ -162,9 +155,9 @@ namespace SegmenterZoom.ViewModel
                 return;
             }
             var thumbnailImage = new DataLoaderLabeling.Image(
-                raw: sourceBytes,
-                locked: null,
-                path: thumbnailpath,
+                imageBytes: sourceBytes,
+                sourceImage: null,
+                name: thumbnailpath,
                 width: thumbnailSize.Width,
                 height: thumbnailSize.Height,
                 primitiveType: primitive.PrimitiveType
@@ -183,9 +176,9 @@ namespace SegmenterZoom.ViewModel
                     return;
                 }
                 thumbnailImageSeg = new DataLoaderLabeling.Image(
-                    raw: sourceBytesSeg,
-                    locked: null,
-                    path: thumbnailpath,
+                    imageBytes: sourceBytesSeg,
+                    sourceImage: null,
+                    name: thumbnailpath,
                     width: thumbnailSize.Width,
                     height: thumbnailSize.Height,
                     primitiveType: ((DataLoaderLabeling.Image)imageSeg).PrimitiveType

@@ -1,9 +1,5 @@
-using LabelerZoom.WizardWrapper.ViewModel;
 using SegmenterZoom.Events;
-using SegmenterZoom.WizardWrapper.ViewModel;
 using System.Windows;
-using UnifiedUI.ViewModels;
-using UnifiedUI.ViewModels.Commands;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight;
 using System.Linq.Expressions;

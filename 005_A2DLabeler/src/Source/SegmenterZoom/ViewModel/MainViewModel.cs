@@ -32,6 +32,7 @@ using UnifiedUI.Assets;
 using Panel = System.Windows.Controls.Panel;
 using Point = System.Windows.Point;
 using Path = System.IO.Path;
+using Cursor = System.Windows.Input.Cursor;
 
 namespace SegmenterZoom.ViewModel
 {

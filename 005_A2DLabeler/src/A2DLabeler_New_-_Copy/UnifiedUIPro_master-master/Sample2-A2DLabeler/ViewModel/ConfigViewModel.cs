@@ -68,7 +68,7 @@ namespace SegmenterZoom.ViewModel
             EditSelectedDevice(SelectedDevice.Name);
             PendingDevice.PixelSize = useThisPixelSizeEvent.PixelSize;
             ApplyPendingDevice();
-            Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, $"{SelectedDevice.Name}'s pixel size has been set to {useThisPixelSizeEvent.PixelSize} for all training images."));
+            Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, $"{SelectedDevice.Name}'s pixel size has been set to {useThisPixelSizeEvent.PixelSize} for all training images."));
         }
 
         private void UpdateSelectedDevice(string deviceName)
@@ -213,13 +213,13 @@ namespace SegmenterZoom.ViewModel
         {
             if (string.IsNullOrEmpty(deviceName))
             {
-                Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, "Choose a name for the device: empty name is not allowed."));
+                Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Choose a name for the device: empty name is not allowed."));
                 return false;
             }
 
             if ((from d in DeviceList where d.Name == deviceName select d).Any())
             {
-                Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, "Choose a unique device name."));
+                Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Choose a unique device name."));
                 return false;
             }
 
@@ -231,7 +231,7 @@ namespace SegmenterZoom.ViewModel
             PendingDevice.SegmentNameList = new ObservableCollection<string>(PendingDeviceSegmentList.Select(l => l.Name));
             if (PendingDevice.SegmentNameList.Count == 0)
             {
-                Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, "At least one segment is mandatory."));
+                Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "At least one segment is mandatory."));
                 return false;
             }
 
@@ -325,7 +325,7 @@ namespace SegmenterZoom.ViewModel
 
             if (found.Count > 1)
             {
-                Messenger.Default.Send(new NotificationEvent(AlertLevel.Info, "Make sure the segment names are unique."));
+                Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Make sure the segment names are unique."));
                 return;
             }
 

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class AddedOrRemovedFilesInFolderEvent
+    {
+        public bool Added { get; set; }
+    }
+}

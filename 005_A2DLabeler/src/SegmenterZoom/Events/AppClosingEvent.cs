@@ -1,0 +1,6 @@
+namespace SegmenterZoom.Events
+{
+    public class AppClosingEvent
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using SegmentationData.Interfaces;
+
+namespace SegmenterZoom.Events
+{
+    public class DataLoaderReadyEvent
+    {
+        public IDataLoader DataLoader { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class HelpEvent
+    {
+        public string Topic { get; set; }
+    }
+}

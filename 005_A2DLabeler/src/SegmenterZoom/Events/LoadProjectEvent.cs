@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class LoadProjectEvent
+    {
+        public string ProjectPath { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class LoadingEndedEvent
+    {
+        public string Message { get; set; }
+    }
+}

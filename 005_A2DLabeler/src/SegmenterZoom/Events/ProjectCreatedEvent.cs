@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class ProjectCreatedEvent
+    {
+        public string ProjectPath { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class ProjectOpenEvent
+    {
+        public string ProjectPath { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class SaveAnnotationsRequestedEvent
+    {
+        public bool SaveAnnotationsRequested { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class SelectedDeviceNameChangedEvent
+    {
+        public string DeviceName { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class ServerNameChangedEvent
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class ShowImageThumbsEvent
+    {
+        public bool Show { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SegmenterZoom.Events
+{
+    public class ThumbnailLoadEvent
+    {
+        public int MinIndex { get; set; }
+        public int MaxIndex { get; set; }
+    }
+}

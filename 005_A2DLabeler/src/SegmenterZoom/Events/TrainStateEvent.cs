@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class TrainStateEvent
+    {
+        public bool IsTraining { get; set; }
+    }
+}

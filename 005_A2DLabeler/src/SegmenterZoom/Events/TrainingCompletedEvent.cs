@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class TrainingCompletedEvent
+    {
+        public bool IsSuccessful { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SegmenterZoom.Events
+{
+    public class UseThisPixelSizeEvent
+    {
+        public float PixelSize { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using FeatureToggle;
+
+namespace SegmenterZoom.FeatureToggles
+{
+    public class AddDeviceFeatureToggle : SimpleFeatureToggle
+    {
+    }
+}

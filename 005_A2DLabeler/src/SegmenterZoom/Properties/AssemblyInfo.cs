@@ -1,0 +1,10 @@
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+[assembly: AssemblyTitle("A2DLabeler")]
+[assembly: AssemblyCompany("Brimerel Scientific")]
+[assembly: AssemblyProduct("Amira-Avizo 2D Labeler")]
+[assembly: AssemblyCopyright("Copyright © Brimerel Scientific")]
+[assembly: ComVisible(false)]
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: AssemblyFileVersion("1.0.0.0")]
