@@ -406,7 +406,7 @@ namespace MLWS
         private RestClient InitializeClient(string imageName, string model, float pixelSize, out RestRequest request, string genericEndpoint = "", uint anchorThreshold = 0, string direction = "", FeatureThresholds featureThresholds = null, string lamellaType = "exsolve", float? refineRange = null)
         {
             ValidateImage(imageName);
-            var image = new BitmapImage(new Uri(imageName, UriKind.Relative));
+            var image = new BitmapImage(new Uri(imageName, UriKind.RelativeOrAbsolute));
 
             var dataHandler = new RestClient(ServerName + ":" + ServerPort);
             string endpoint = string.Empty;
@@ -559,7 +559,7 @@ namespace MLWS
 
             ReduceImageSize(imageFileName, renamedOutput, resizeWidthTo, resizeHeightTo, ref imageHash, messageCallback);
 
-            return new BitmapImage(new Uri(renamedOutput, UriKind.Relative));
+            return new BitmapImage(new Uri(renamedOutput, UriKind.RelativeOrAbsolute));
         }
 
         private RestClient InitializeTrainClientDelete(TrainApiEnum apiMethod, DeviceConfiguration deviceName, out RestRequest request)
