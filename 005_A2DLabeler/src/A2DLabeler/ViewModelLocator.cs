@@ -1,0 +1,74 @@
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
+using SegmentationData.Events;
+using SegmenterZoom.FeatureToggles;
+using SegmenterZoom.Utilities;
+
+namespace SegmenterZoom.ViewModel
+{
+    /// <summary>
+    /// Creates every view model at start, in the order their messages need (each registers for its messages
+    /// in its constructor), and hands them to the views and to ServiceLocator.Current.
+    /// </summary>
+    public class ViewModelLocator
+    {
+        public ViewModelLocator()
+        {
+            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+
+            Status = Create<StatusViewModel>();
+            NotificationArea = Create<NotificationAreaViewModel>();
+            // until the notification area's view takes them, notifications go to the status line
+            NotificationArea.NewMessageAction = msg => Utilities.Status.Write(msg.NotificationMessage,
+                msg.NotificationType == AlertLevel.Error ? SeverityLevel.Error
+                : msg.NotificationType == AlertLevel.Warning ? SeverityLevel.Warning : SeverityLevel.Info);
+            Luminance = Create<LuminanceViewModel>();
+            LoadingArea = Create<LoadingAreaViewModel>();
+            Main = Create<MainViewModel>();
+            if (new IOLFeatureToggle().FeatureEnabled)
+            {
+                OptimizedImageThumbs = Create<OptimizedImageThumbsViewModel>();
+            }
+            else
+            {
+                ImageThumbs = Create<ImageThumbsViewModel>();
+            }
+            ImageThumbsButton = Create<ImageThumbsButtonViewModel>();
+            Config = Create<ConfigViewModel>();
+            MiscConfig = Create<MiscConfigViewModel>();
+            Training = Create<TrainingViewModel>();
+            TrainingProgress = Create<TrainingProgressViewModel>();
+            LinePlot = Create<LinePlotViewModel>();
+            Help = Create<HelpViewModel>();
+            LoadingProject = Create<LoadingProjectViewModel>();
+            InitializingProject = Create<InitializingProjectViewModel>();
+            LicensingTool = Create<LicensingToolViewModel>();
+            EndUserLicenseAgreement = Create<EndUserLicenseAgreementViewModel>();
+        }
+
+        private static T Create<T>() where T : class
+        {
+            SimpleIoc.Default.Register<T>();
+            return SimpleIoc.Default.GetInstance<T>();
+        }
+
+        public StatusViewModel Status { get; }
+        public NotificationAreaViewModel NotificationArea { get; }
+        public LuminanceViewModel Luminance { get; }
+        public LoadingAreaViewModel LoadingArea { get; }
+        public MainViewModel Main { get; }
+        public ImageThumbsViewModel ImageThumbs { get; }
+        public OptimizedImageThumbsViewModel OptimizedImageThumbs { get; }
+        public ImageThumbsButtonViewModel ImageThumbsButton { get; }
+        public ConfigViewModel Config { get; }
+        public MiscConfigViewModel MiscConfig { get; }
+        public TrainingViewModel Training { get; }
+        public TrainingProgressViewModel TrainingProgress { get; }
+        public LinePlotViewModel LinePlot { get; }
+        public HelpViewModel Help { get; }
+        public LoadingProjectViewModel LoadingProject { get; }
+        public InitializingProjectViewModel InitializingProject { get; }
+        public LicensingToolViewModel LicensingTool { get; }
+        public EndUserLicenseAgreementViewModel EndUserLicenseAgreement { get; }
+    }
+}
