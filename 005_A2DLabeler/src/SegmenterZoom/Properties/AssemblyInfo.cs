@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 [assembly: AssemblyTitle("A2DLabeler")]
 [assembly: AssemblyCompany("Brimerel Scientific")]
-[assembly: AssemblyProduct("Amira-Avizo 2D Labeler")]
 [assembly: AssemblyCopyright("Copyright © Brimerel Scientific")]
 [assembly: ComVisible(false)]
 [assembly: AssemblyVersion("1.0.0.0")]

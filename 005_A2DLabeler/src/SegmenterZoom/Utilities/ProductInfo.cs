@@ -1,23 +1,22 @@
 using System;
-using System.Reflection;
+using SegmenterZoom.FeatureToggles;
 
 namespace SegmenterZoom.Utilities
 {
     /// <summary>
-    /// The product's name, version and location, as the program's assembly states them.
+    /// The product's name, version and location. The program is the Amira-Avizo 2D Labeler when its labeler UI is
+    /// switched on, else the Device Segmenter.
     /// </summary>
     public static class ProductInfo
     {
-        private static readonly Assembly ProductAssembly = typeof(ProductInfo).Assembly;
-
         public static string GetProductName()
         {
-            return ProductAssembly.GetCustomAttribute<AssemblyProductAttribute>().Product;
+            return new LabelerUiFeatureToggle().FeatureEnabled ? "Amira-Avizo 2D Labeler" : "Device Segmenter";
         }
 
         public static string GetProductVersion()
         {
-            return ProductAssembly.GetName().Version.ToString();
+            return typeof(ProductInfo).Assembly.GetName().Version.ToString();
         }
 
         /// <summary>

@@ -594,7 +594,7 @@ namespace SegmenterZoom.ViewModel
                 return;
             }
 
-            Canvas.Children.RemoveRange(2, Canvas.Children.Count - 1);
+            Canvas.Children.RemoveRange(2, Canvas.Children.Count - 2);
             CurrentImageIndex = dataLoader.CurrentImageIndex + 1;
             ImageViewerVM.CurrentImageRawData = dataLoader.CurrentImageData;
             CurrentImageName = dataLoader.CurrentImageName;
@@ -2581,7 +2581,7 @@ namespace SegmenterZoom.ViewModel
 
         private void CleanShapes()
         {
-            Canvas.Children.RemoveRange(2, Canvas.Children.Count - 1);
+            Canvas.Children.RemoveRange(2, Canvas.Children.Count - 2);
         }
 
         private void PanAndZoomMode()
