@@ -1,0 +1,87 @@
+using System.IO;
+using System.Threading.Tasks;
+using System.Net;
+using System.Net.Sockets;
+using SegmenterZoom.FeatureToggles;
+using SegmenterZoom.Utilities;
+using Xunit;
+
+namespace A2DLabeler.Tests
+{
+    /// <summary>The program's code that runs without WPF: licence check, files, feature toggles, the ML server's device list.</summary>
+    public class ProgramTests
+    {
+        [Fact]
+        public void TheLicenceCheckRefusesEvenWithAnActivatedLicenceFileAndSaysWhy()
+        {
+            // the licence file as the licensing tool's activation writes it
+            string licenseFile = Path.GetTempFileName();
+            File.WriteAllText(licenseFile, "FEATURE Segmenter mcslmd 1.0 permanent uncounted HOSTID=0011 TS_OK SIGN=1234");
+            try
+            {
+                Assert.False(LicenseCheck.CheckoutLicense("Segmenter", "1", licenseFile, out ULM.Feature feature, out string message));
+                Assert.Equal("Segmenter", feature.Name);
+                Assert.Contains("No licence for feature \"Segmenter\"", message);
+            }
+            finally
+            {
+                File.Delete(licenseFile);
+            }
+        }
+
+        [Fact]
+        public void ReservedWindowsFileNamesAreFoundWithAnyCaseOrExtension()
+        {
+            Assert.True(FileUtils.IsReservedFileName("CON"));
+            Assert.True(FileUtils.IsReservedFileName("nul.txt"));
+            Assert.True(FileUtils.IsReservedFileName("Com1"));
+            Assert.False(FileUtils.IsReservedFileName("Console"));
+            Assert.False(FileUtils.IsReservedFileName("LPT10"));
+            Assert.False(FileUtils.IsReservedFileName(""));
+        }
+
+        [Fact]
+        public void AnImagesAnnotationsAreInTheJsonFileBesideIt()
+        {
+            string image = Path.Combine(Path.GetTempPath(), "Images", "Image_7.tif");
+            Assert.Equal(Path.Combine(Path.GetTempPath(), "Images", "Image_7.json"), FileUtils.GetJsonFileName(image));
+        }
+
+        [Fact]
+        public void TheFeatureTogglesAndSoTheProductNameFollowAppConfig()
+        {
+            Assert.True(new TrainingFeatureToggle().FeatureEnabled);
+            Assert.False(new IOLFeatureToggle().FeatureEnabled);
+            Assert.False(new LabelerUiFeatureToggle().FeatureEnabled);
+            Assert.Equal("Device Segmenter", ProductInfo.GetProductName());
+        }
+
+        [Fact]
+        public async Task TheMlServerListsTheTrainedDevices()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new MlServer.Server(port);
+            server.Start();
+            try
+            {
+                // MLWS' Training holds WPF points, which Mono cannot load: the project is created over HTTP
+                using (var client = new WebClient())
+                {
+                    client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    client.UploadString($"http://127.0.0.1:{port}/api/v1/create-project", "{\"project_name\": \"Chip_2026-12-10-02-00\", \"class_name\": \"Chip\"}");
+                }
+
+                var devices = await new SegmenterZoom.Utilities.MlServer().GetAvailableDevicesAsync("http://127.0.0.1", (uint)port);
+
+                Assert.Equal(new[] { "Chip_2026-12-10-02-00" }, devices);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
