@@ -14,14 +14,12 @@ namespace GalaSoft.MvvmLight.Ioc
         private readonly Dictionary<Type, Dictionary<string, object>> instances = new Dictionary<Type, Dictionary<string, object>>();
         private readonly object sync = new object();
 
-        public void Register<TClass>(bool createInstanceImmediately = false) where TClass : class
+        public void Register<TClass>() where TClass : class
         {
             lock (sync)
             {
                 instances[typeof(TClass)] = new Dictionary<string, object>();
             }
-            if (createInstanceImmediately)
-                GetInstance<TClass>();
         }
 
         protected override object DoGetInstance(Type serviceType, string key)
