@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
 using OpenCvSharp;
@@ -16,6 +17,10 @@ namespace SegmentationData.DataLoaders {
 
         private int imageIndex = 0;
         private Project project;
+
+        private PolygonSerializer legacySerializer = new PolygonSerializer();
+        private AnnotationSerializer serializer = new AnnotationSerializer();
+        private AnnotationTemplateSerializer templateSerializer = new AnnotationTemplateSerializer();
 
         public DataLoaderDS.ImageCache ImageCache { get; set; } = new DataLoaderDS.ImageCache();
 
@@ -40,7 +45,13 @@ namespace SegmentationData.DataLoaders {
 
         public int TotalImages => Images?.Count ?? 0;
 
-        public void GetNextQuery() => throw new NotSupportedException();
+        public void GetNextQuery() {
+            var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = this.project?.Path };
+            dialog.ShowDialog();
+            this.imageIndex = 0;
+            LoadImagesList(dialog.SelectedPath);
+            LoadAnnotationTemplate();
+        }
 
         public void SelectNextImage() {
             SelectImage(CurrentImageIndex + 1);
@@ -63,11 +74,57 @@ namespace SegmentationData.DataLoaders {
             }
         }
 
-        // The data collection stores label images, not annotation files.
-        public void SaveAnnotations(List<AnnotationContainer> annotations) => throw new NotSupportedException();
-        public List<AnnotationContainer> LoadAnnotations() => throw new NotSupportedException();
-        public void RasterizeAnnotations(List<AnnotationContainer> annotations) => throw new NotSupportedException();
-        public void LoadAnnotationTemplate() => throw new NotSupportedException();
+        // Annotations are kept beside the image's file in the data collection's folder
+        private string AnnotationFile => CurrentImageName == null ? null : this.serializer.GetXMLFileNameFromImage(Path.Combine(this.project.Path, CurrentImageName));
+
+        public void SaveAnnotations(List<AnnotationContainer> annotations) {
+            var file = AnnotationFile;
+            if (file == null) return;
+            if (annotations.Count > 0) {
+                this.serializer.SerializeAnnotations(annotations, file);
+            }
+            else {
+                try {
+                    if (File.Exists(file)) File.Delete(file);
+                }
+                catch (Exception) {
+                    Messenger.Default.Send(new NotificationEvent(AlertLevel.Warning, "Unable to delete the file " + file));
+                }
+            }
+        }
+
+        public List<AnnotationContainer> LoadAnnotations() {
+            var file = AnnotationFile;
+            if (file == null || !File.Exists(file)) return new List<AnnotationContainer>();
+            // First try to load the complex format, if that fails, try legacy loading
+            return this.serializer.DeSerializeAnnotations(AnnotationModel, file)
+                ?? this.legacySerializer.DeSerializePolygons(file)?.Select(polygon => new AnnotationContainer(polygon)).ToList()
+                ?? new List<AnnotationContainer>();
+        }
+
+        // The annotations' fractional points in image pixels, filled into the label image as shapes
+        public void RasterizeAnnotations(List<AnnotationContainer> annotations) {
+            if (CurrentImage == null) return;
+            RasterizeShapes(annotations.Select(annotation => {
+                var polys = new List<PointCollection>();
+                var hierarchy = new List<HierarchyIndex>();
+                annotation.PolygonHierarchys.ToOpenCV(polys, hierarchy);
+                return new SegShape {
+                    Label = annotation.Label,
+                    IsAnchor = annotation.IsAnchor,
+                    Polygons = polys.Select(p => new PointCollection(p.Select(x => new System.Windows.Point(
+                        x.X * CurrentImage.PixelWidth / AnnotationContainer.ScalingFactor, x.Y * CurrentImage.PixelHeight / AnnotationContainer.ScalingFactor)))).ToList(),
+                    Hierarchy = hierarchy.Select(h => new HierarchyItem { Next = h.Next, Previous = h.Previous, Child = h.Child, Parent = h.Parent }).ToList()
+                };
+            }).ToList());
+        }
+
+        // The template in the data collection's folder, else the labels of the current labeling task
+        public void LoadAnnotationTemplate() {
+            AnnotationModel = this.templateSerializer.DeAnnotationTemplate(this.templateSerializer.GetXMLFileNameFromFolder(this.project.Path))
+                ?? new AnnotationTemplate(GetCurrentSeries()?.DeviceSegments.Select((segment, i) => new AnnotationType(segment.Name, (uint)i + 1, 0,
+                    (Color)ColorConverter.ConvertFromString(segment.Color), Colors.White)).ToList() ?? new List<AnnotationType>());
+        }
 
         public bool RasterizeShapes(List<SegShape> shapes) {
             if (CurrentImage == null || (shapes.Count == 0 && CurrentLabel?.HasUnsavedData != true)) return true;
