@@ -15,6 +15,8 @@ namespace UnifiedUI.Controls
         public static readonly DependencyProperty PopupContentProperty =
             DependencyProperty.Register(nameof(PopupContent), typeof(object), typeof(PopupButton));
 
+        private readonly Popup popup;
+
         public PopupButton()
         {
             var icon = new Control { Width = 20, Height = 20, Focusable = false };
@@ -26,7 +28,7 @@ namespace UnifiedUI.Controls
             var frame = new Border { BorderThickness = new Thickness(1), Padding = new Thickness(4), Child = content };
             frame.SetResourceReference(Border.BackgroundProperty, UnifiedUIBrushes.BackgroundBrush);
             frame.SetResourceReference(Border.BorderBrushProperty, UnifiedUIBrushes.BackgroundSubLevel2Brush);
-            var popup = new Popup { PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false, Child = frame };
+            popup = new Popup { PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false, Child = frame };
             popup.SetBinding(Popup.IsOpenProperty, new Binding(nameof(IsChecked)) { Source = this, Mode = BindingMode.TwoWay });
             popup.SetBinding(DataContextProperty, new Binding(nameof(DataContext)) { Source = this });
         }
