@@ -1,8 +1,6 @@
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
-using SegmentationData.Events;
 using SegmenterZoom.FeatureToggles;
-using SegmenterZoom.Utilities;
 
 namespace SegmenterZoom.ViewModel
 {
@@ -18,10 +16,6 @@ namespace SegmenterZoom.ViewModel
 
             Status = Create<StatusViewModel>();
             NotificationArea = Create<NotificationAreaViewModel>();
-            // until the notification area's view takes them, notifications go to the status line
-            NotificationArea.NewMessageAction = msg => Utilities.Status.Write(msg.NotificationMessage,
-                msg.NotificationType == AlertLevel.Error ? SeverityLevel.Error
-                : msg.NotificationType == AlertLevel.Warning ? SeverityLevel.Warning : SeverityLevel.Info);
             Luminance = Create<LuminanceViewModel>();
             LoadingArea = Create<LoadingAreaViewModel>();
             Main = Create<MainViewModel>();

@@ -80,7 +80,7 @@ namespace SegmenterZoom.ViewModel
         private void NotificationReceived(NotificationEvent msg)
         {
             var notificationAreaFeatureToggle = new NotificationAreaFeatureToggle();
-            if (notificationAreaFeatureToggle.FeatureEnabled)
+            if (notificationAreaFeatureToggle.FeatureEnabled && NewMessageAction != null)
             {
                 NewMessageAction(msg);
             }
