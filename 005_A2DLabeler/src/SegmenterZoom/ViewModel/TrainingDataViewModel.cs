@@ -556,6 +556,7 @@ namespace SegmenterZoom.ViewModel
                     else if (status == 1)
                     {
                         Messenger.Default.Send(new NotificationEvent(AlertLevel.Success, "Training completed successfully."));
+                        Messenger.Default.Send(new TrainingCompletedEvent { IsSuccessful = true });
                         this.trainingFailed = false;
                         break;
                     }
