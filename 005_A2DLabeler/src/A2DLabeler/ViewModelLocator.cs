@@ -16,7 +16,7 @@ namespace SegmenterZoom.ViewModel
 
             Status = Create<StatusViewModel>();
             NotificationArea = Create<NotificationAreaViewModel>();
-            Luminance = Create<LuminanceViewModel>();
+            Create<LuminanceViewModel>();
             LoadingArea = Create<LoadingAreaViewModel>();
             Main = Create<MainViewModel>();
             if (new IOLFeatureToggle().FeatureEnabled)
@@ -48,7 +48,6 @@ namespace SegmenterZoom.ViewModel
 
         public StatusViewModel Status { get; }
         public NotificationAreaViewModel NotificationArea { get; }
-        public LuminanceViewModel Luminance { get; }
         public LoadingAreaViewModel LoadingArea { get; }
         public MainViewModel Main { get; }
         public ImageThumbsViewModel ImageThumbs { get; }
