@@ -37,7 +37,7 @@ namespace SegmenterZoom.ViewModel
             LoadingProject = Create<LoadingProjectViewModel>();
             InitializingProject = Create<InitializingProjectViewModel>();
             LicensingTool = Create<LicensingToolViewModel>();
-            EndUserLicenseAgreement = Create<EndUserLicenseAgreementViewModel>();
+            Create<EndUserLicenseAgreementViewModel>();
         }
 
         private static T Create<T>() where T : class
@@ -62,6 +62,5 @@ namespace SegmenterZoom.ViewModel
         public LoadingProjectViewModel LoadingProject { get; }
         public InitializingProjectViewModel InitializingProject { get; }
         public LicensingToolViewModel LicensingTool { get; }
-        public EndUserLicenseAgreementViewModel EndUserLicenseAgreement { get; }
     }
 }
