@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using BitMiracle.LibTiff.Classic;
+using GalaSoft.MvvmLight.Messaging;
+using SegmentationData.DataLoaders.DataLoaderLabeling;
+using SegmentationData.Events;
+using SegmenterZoom.Events;
+using SegmenterZoom.ViewModel;
+using Xunit;
+
+namespace A2DLabeler.Tests
+{
+    /// <summary>The 2D Labeler's jobs that run without WPF: creating a data collection from a folder of images.</summary>
+    public class LabelerTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "labeler-" + Guid.NewGuid());
+
+        public LabelerTests() => Directory.CreateDirectory(folder);
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        [Fact]
+        public void CreatingADataCollectionNeedsImagesThenNamesAndAnnouncesIt()
+        {
+            var initializing = new InitializingProjectViewModel();
+            string created = null, error = null;
+            Messenger.Default.Register<ProjectCreatedEvent>(this, e => created = e.ProjectPath);
+            Messenger.Default.Register<NotificationEvent>(this, e => error = e.NotificationType == AlertLevel.errorPopOut ? e.NotificationMessage : error);
+
+            string empty = Directory.CreateDirectory(Path.Combine(folder, "empty")).FullName;
+            Messenger.Default.Send(new InitProjectEvent { ProjectPath = empty, Name = "empty" });
+            Assert.Null(created);
+            Assert.Equal("Error creating data collection, no image data found.", error);
+
+            using (Tiff tiff = Tiff.Open(Path.Combine(folder, "a.tif"), "w"))
+            {
+                tiff.SetField(TiffTag.IMAGEWIDTH, 2);
+                tiff.SetField(TiffTag.IMAGELENGTH, 1);
+                tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
+                tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
+                tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
+                tiff.WriteScanline(new byte[] { 10, 20 }, 0);
+            }
+            Messenger.Default.Send(new InitProjectEvent { ProjectPath = folder, Name = "cells" });
+
+            Assert.Equal(folder, created);
+            Assert.Equal(100, initializing.SynchronizationProgress);
+            Assert.Equal("cells", new ProjectBrowser().OpenProject(folder).Name);
+        }
+    }
+}
