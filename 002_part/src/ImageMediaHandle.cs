@@ -51,15 +51,9 @@ namespace IOLWrapper
 			GC.KeepAlive(this);
 		}
 
-		private unsafe void nv()
+		private void nv()
 		{
-			ImageMedia* instance = this.m_Instance;
-			if (instance != null)
-			{
-				Module1.DestroyImageMedia(instance);
-				Module1.delete((void*)instance, 8UL);
-			}
-			GC.KeepAlive(this);
+			this.nu();
 		}
 
 		public unsafe ImageMediaHandle(ImageMedia* instance)

@@ -51,15 +51,9 @@ namespace IOLWrapper
 			GC.KeepAlive(this);
 		}
 
-		private unsafe void nx()
+		private void nx()
 		{
-			Label* instance = this.m_Instance;
-			if (instance != null)
-			{
-				Module1.DestroyLabel(instance);
-				Module1.delete((void*)instance, 8UL);
-			}
-			GC.KeepAlive(this);
+			this.nw();
 		}
 
 		public unsafe LabelHandle(Label* instance)

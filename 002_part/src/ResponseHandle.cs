@@ -51,15 +51,9 @@ namespace IOLWrapper
 			GC.KeepAlive(this);
 		}
 
-		private unsafe void ob()
+		private void ob()
 		{
-			Response* instance = this.m_Instance;
-			if (instance != null)
-			{
-				Module1.DestroyResponse(instance);
-				Module1.delete((void*)instance, 16UL);
-			}
-			GC.KeepAlive(this);
+			this.oa();
 		}
 
 		public unsafe ResponseHandle(Response* instance)

@@ -56,15 +56,9 @@ namespace IOLWrapper
 			GC.KeepAlive(this);
 		}
 
-		private unsafe void od()
+		private void od()
 		{
-			Sample* instance = this.m_Instance;
-			if (instance != null)
-			{
-				Module1.DestroySample(instance);
-				Module1.delete((void*)instance, 8UL);
-			}
-			GC.KeepAlive(this);
+			this.oc();
 		}
 	}
 }
