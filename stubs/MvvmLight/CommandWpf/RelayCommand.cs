@@ -1,7 +1,6 @@
 // Stand-in for GalaSoft.MvvmLight.CommandWpf.RelayCommand: an ICommand over delegates whose CanExecute WPF re-queries through CommandManager.RequerySuggested.
 using System;
 using System.Windows.Input;
-using GalaSoft.MvvmLight.Command;
 
 namespace GalaSoft.MvvmLight.CommandWpf
 {
@@ -44,6 +43,15 @@ namespace GalaSoft.MvvmLight.CommandWpf
 
         public bool CanExecute(object parameter) => true;
 
-        public void Execute(object parameter) => execute(CommandParameter.To<T>(parameter));
+        // A binding hands the parameter as object: null, the type itself, or a value to convert (e.g. the string "True" for a bool).
+        public void Execute(object parameter)
+        {
+            if (parameter == null)
+                execute(default(T));
+            else if (parameter is T value)
+                execute(value);
+            else
+                execute((T)Convert.ChangeType(parameter, typeof(T)));
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for GalaSoft.MvvmLight.Ioc.SimpleIoc: a container of registered classes, one instance per class and key, built with their constructor's parameters resolved from the container; it is CommonServiceLocator's IServiceLocator.
+// Stand-in for GalaSoft.MvvmLight.Ioc.SimpleIoc: a container of registered classes, each created once by its parameterless constructor when first asked for; it is CommonServiceLocator's IServiceLocator.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,15 +10,15 @@ namespace GalaSoft.MvvmLight.Ioc
     {
         public static SimpleIoc Default { get; } = new SimpleIoc();
 
-        // Registered class -> its instances by key (the default instance under "").
-        private readonly Dictionary<Type, Dictionary<string, object>> instances = new Dictionary<Type, Dictionary<string, object>>();
+        // Registered class -> its instance (null until first asked for).
+        private readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
         private readonly object sync = new object();
 
         public void Register<TClass>() where TClass : class
         {
             lock (sync)
             {
-                instances[typeof(TClass)] = new Dictionary<string, object>();
+                instances[typeof(TClass)] = null;
             }
         }
 
@@ -26,16 +26,10 @@ namespace GalaSoft.MvvmLight.Ioc
         {
             lock (sync)
             {
-                if (!instances.TryGetValue(serviceType, out var byKey))
+                if (!instances.TryGetValue(serviceType, out var instance))
                     throw new InvalidOperationException("Type not registered in SimpleIoc: " + serviceType.FullName);
 
-                if (!byKey.TryGetValue(key ?? string.Empty, out var instance))
-                {
-                    var constructor = serviceType.GetConstructors().OrderBy(c => c.GetParameters().Length).First();
-                    instance = constructor.Invoke(constructor.GetParameters().Select(p => DoGetInstance(p.ParameterType, null)).ToArray());
-                    byKey[key ?? string.Empty] = instance;
-                }
-                return instance;
+                return instances[serviceType] = instance ?? Activator.CreateInstance(serviceType);
             }
         }
 
@@ -43,7 +37,7 @@ namespace GalaSoft.MvvmLight.Ioc
         {
             lock (sync)
             {
-                return instances.TryGetValue(serviceType, out var byKey) ? byKey.Values.ToList() : new List<object>();
+                return instances.TryGetValue(serviceType, out var instance) && instance != null ? new[] { instance } : Enumerable.Empty<object>();
             }
         }
     }

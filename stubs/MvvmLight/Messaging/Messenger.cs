@@ -7,27 +7,15 @@ namespace GalaSoft.MvvmLight.Messaging
 {
     public class Messenger
     {
-        private static readonly object CreationLock = new object();
-        private static Messenger defaultInstance;
+        private readonly List<(Type MessageType, Delegate Action)> registrations = new List<(Type, Delegate)>();
 
-        private readonly List<(Type MessageType, object Recipient, Delegate Action)> registrations = new List<(Type, object, Delegate)>();
-
-        public static Messenger Default
-        {
-            get
-            {
-                lock (CreationLock)
-                {
-                    return defaultInstance ?? (defaultInstance = new Messenger());
-                }
-            }
-        }
+        public static Messenger Default { get; } = new Messenger();
 
         public void Register<TMessage>(object recipient, Action<TMessage> action, bool keepTargetAlive = false)
         {
             lock (registrations)
             {
-                registrations.Add((typeof(TMessage), recipient, action));
+                registrations.Add((typeof(TMessage), action));
             }
         }
 
