@@ -13,9 +13,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging.Configuration
         [ConfigurationProperty("listenerDataType", IsRequired = true)]
         public string ListenerDataType => (string)base["listenerDataType"];
 
-        // The listener's other settings (type, formatter, roll options...) are accepted and not used.
-        protected override bool OnDeserializeUnrecognizedAttribute(string name, string value) => true;
-
         internal void Read(XmlReader reader) => DeserializeElement(reader, false);
     }
 

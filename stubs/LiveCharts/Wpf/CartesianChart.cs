@@ -132,17 +132,6 @@ namespace LiveCharts.Wpf
                     }
                     dc.DrawGeometry(null, new Pen(brush, 2), geometry);
                 }
-
-                var marker = (Series[i] as LineSeries)?.PointGeometry;
-                if (marker != null)
-                {
-                    foreach (var point in points)
-                    {
-                        dc.PushTransform(new TranslateTransform(point.X, point.Y));
-                        dc.DrawGeometry(brush, null, marker);
-                        dc.Pop();
-                    }
-                }
             }
         }
 

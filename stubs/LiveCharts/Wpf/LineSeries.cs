@@ -1,4 +1,4 @@
-// Stand-in for LiveCharts.Wpf.LineSeries and DefaultGeometries: a series drawn as a line, with an optional geometry at each point.
+// Stand-in for LiveCharts.Wpf.LineSeries and DefaultGeometries: a series drawn as a line; the program sets no geometry at its points (DefaultGeometries.None).
 using System.Windows.Media;
 
 namespace LiveCharts.Wpf

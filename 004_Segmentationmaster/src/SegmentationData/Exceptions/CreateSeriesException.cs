@@ -7,9 +7,6 @@ namespace SegmentationData.Exceptions
     {
         public CreateSeriesException(string message, IProject project) : base(message)
         {
-            Project = project;
         }
-
-        public IProject Project { get; }
     }
 }

@@ -7,9 +7,6 @@ namespace SegmentationData.Exceptions
     {
         public ProjectInitException(string message, IProject project) : base(message)
         {
-            Project = project;
         }
-
-        public IProject Project { get; }
     }
 }
