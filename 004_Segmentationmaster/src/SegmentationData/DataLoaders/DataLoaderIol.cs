@@ -122,7 +122,7 @@ namespace SegmentationData.DataLoaders {
         // The template in the data collection's folder, else the labels of the current labeling task
         public void LoadAnnotationTemplate() {
             AnnotationModel = this.templateSerializer.DeAnnotationTemplate(this.templateSerializer.GetXMLFileNameFromFolder(this.project.Path))
-                ?? new AnnotationTemplate(GetCurrentSeries()?.DeviceSegments.Select((segment, i) => new AnnotationType(segment.Name, (uint)i + 1, 0,
+                ?? new AnnotationTemplate(GetCurrentSeries()?.DeviceSegments.Select(segment => new AnnotationType(segment.Name, (uint)((Label)segment).Identifier, 0,
                     (Color)ColorConverter.ConvertFromString(segment.Color), Colors.White)).ToList() ?? new List<AnnotationType>());
         }
 
