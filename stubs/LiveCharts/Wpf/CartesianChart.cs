@@ -1,4 +1,4 @@
-// Stand-in for LiveCharts.Wpf.CartesianChart: draws each series of Series as a polyline scaled to the chart, with the range of each axis labelled and a legend of the titles.
+// Stand-in for LiveCharts.Wpf.CartesianChart: draws each series of Series as a polyline scaled to the chart, with the range of each axis labelled (no legend, as LiveCharts draws none unless asked).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -13,7 +13,7 @@ namespace LiveCharts.Wpf
     public class CartesianChart : FrameworkElement
     {
         private static readonly Brush[] Palette = { Brushes.DodgerBlue, Brushes.OrangeRed, Brushes.SeaGreen, Brushes.Goldenrod };
-        private const double LeftMargin = 50, BottomMargin = 32, TopMargin = 20, RightMargin = 10;
+        private const double LeftMargin = 50, BottomMargin = 32, TopMargin = 10, RightMargin = 10;
 
         public static readonly DependencyProperty SeriesProperty = DependencyProperty.Register(nameof(Series), typeof(SeriesCollection), typeof(CartesianChart),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender, (d, e) => ((CartesianChart)d).Watch()));
@@ -85,14 +85,6 @@ namespace LiveCharts.Wpf
             var axisPen = new Pen(Brushes.Gray, 1);
             dc.DrawLine(axisPen, plot.BottomLeft, plot.TopLeft);
             dc.DrawLine(axisPen, plot.BottomLeft, plot.BottomRight);
-
-            var legendX = plot.Left;
-            for (int i = 0; i < Series.Count; i++)
-            {
-                var legend = Text(Series[i].Title ?? string.Empty, Palette[i % Palette.Length]);
-                dc.DrawText(legend, new Point(legendX, 2));
-                legendX += legend.Width + 12;
-            }
 
             var axisX = AxisX?.FirstOrDefault();
             var axisY = AxisY?.FirstOrDefault();
