@@ -48,7 +48,6 @@ namespace SegmentationData.DataLoaders {
         public void GetNextQuery() {
             var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = this.project?.Path };
             dialog.ShowDialog();
-            this.imageIndex = 0;
             LoadImagesList(dialog.SelectedPath);
             LoadAnnotationTemplate();
         }
