@@ -38,7 +38,6 @@ namespace UnifiedUI.Controls
             SetResourceReference(BorderBrushProperty, UnifiedUIBrushes.BackgroundSubLevel2Brush);
             Content = layout.Root;
             Loaded += (s, e) => PlaceAndExpire();
-            MouseLeftButtonUp += (s, e) => Close();
         }
 
         public new string Title { get => layout.Title.Text; set => layout.Title.Text = base.Title = value; }
