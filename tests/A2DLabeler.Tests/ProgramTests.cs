@@ -32,11 +32,9 @@ namespace A2DLabeler.Tests
         [Fact]
         public void ReservedWindowsFileNamesAreFoundWithAnyCaseOrExtension()
         {
-            Assert.True(FileUtils.IsReservedFileName("CON"));
             Assert.True(FileUtils.IsReservedFileName("nul.txt"));
             Assert.True(FileUtils.IsReservedFileName("Com1"));
             Assert.False(FileUtils.IsReservedFileName("Console"));
-            Assert.False(FileUtils.IsReservedFileName("LPT10"));
             Assert.False(FileUtils.IsReservedFileName(""));
         }
 

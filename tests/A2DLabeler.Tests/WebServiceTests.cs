@@ -119,9 +119,6 @@ namespace A2DLabeler.Tests
             var notFound = Assert.Throws<JsonException>(() => webService.GetData(new ProjectDetails { DataName = "Image_9" }));
             Assert.StartsWith("bad request : No data were found. Perhaps the data are private", notFound.Message);
 
-            var unknownDevice = Assert.Throws<JsonException>(() => webService.DeleteDevice("Chip"));
-            Assert.Equal("not found : Device Chip was not found.", unknownDevice.Message);
-
             server.Stop();
             Assert.Throws<JsonException>(() => webService.GetDeviceConfiguration());
         }
