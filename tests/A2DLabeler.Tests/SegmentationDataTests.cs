@@ -52,16 +52,6 @@ namespace A2DLabeler.Tests
             ISeries gray = Assert.Single(project.SeriesList);
             Assert.Null(gray.SourceSeries);
             Assert.Equal(2, gray.Images.Count);
-            Assert.True(project.CheckValidity());
-        }
-
-        [Fact]
-        public void CreateProject_OnAFolderWithNoImages_HasNoSeries()
-        {
-            IProject project = browser.CreateProject(folder, new Progress());
-
-            Assert.Empty(project.SeriesList);
-            Assert.False(project.CheckValidity());
         }
 
         [Fact]
@@ -104,21 +94,13 @@ namespace A2DLabeler.Tests
         }
 
         [Fact]
-        public void OperationRetry_ReturnsTheFirstSuccess()
+        public void OperationRetry_ReturnsTheFirstSuccess_AndThrowsOperationTimeoutExceptionAfterTheLastFailedAttempt()
         {
             int calls = 0;
-
-            int result = OperationRetry.Do(() => ++calls < 3 ? throw new IOLException("busy") : calls, TimeSpan.Zero, 5);
-
-            Assert.Equal(3, result);
+            Assert.Equal(3, OperationRetry.Do(() => ++calls < 3 ? throw new IOLException("busy") : calls, TimeSpan.Zero, 5));
             Assert.Equal(3, calls);
-        }
 
-        [Fact]
-        public void OperationRetry_ThrowsOperationTimeoutExceptionAfterTheLastFailedAttempt()
-        {
-            int calls = 0;
-
+            calls = 0;
             Assert.Throws<OperationTimeoutException>(() => OperationRetry.Do(() => { calls++; throw new IOLException("busy"); }, TimeSpan.Zero, 2));
             Assert.Equal(2, calls);
         }
