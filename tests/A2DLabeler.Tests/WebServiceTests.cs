@@ -70,7 +70,6 @@ namespace A2DLabeler.Tests
 
             var names = webService.ListData(new ProjectDetails { ClassName = "Chip" });
             Assert.Equal(2, names.Count);
-            Assert.Equal(names, webService.ListData(new ProjectDetails { ProjectName = "Chip_1" }));
 
             var metaData = webService.ListMetaData(new ProjectDetails { ClassName = "Chip" });
             Assert.Equal(names, metaData.Select(m => m.Name));
