@@ -15,7 +15,7 @@ namespace A2DLabeler.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        private class Progress : IProgressSynchronization
+        internal class Progress : IProgressSynchronization
         {
             public bool CancelOnProgress;
             public bool IsSynchronizationCanceled { get; set; }
@@ -27,12 +27,15 @@ namespace A2DLabeler.Tests
             }
         }
 
-        private void WriteTiff(string name, int bits, byte[] pixels, int width = 2)
+        private void WriteTiff(string name, int bits, byte[] pixels) => WriteTiff(folder, name, bits, pixels);
+
+        /// <summary>A gray TIFF image two pixels wide.</summary>
+        internal static void WriteTiff(string folder, string name, int bits, byte[] pixels)
         {
             using (Tiff tiff = Tiff.Open(Path.Combine(folder, name), "w"))
             {
-                int stride = width * bits / 8;
-                tiff.SetField(TiffTag.IMAGEWIDTH, width);
+                int stride = 2 * bits / 8;
+                tiff.SetField(TiffTag.IMAGEWIDTH, 2);
                 tiff.SetField(TiffTag.IMAGELENGTH, pixels.Length / stride);
                 tiff.SetField(TiffTag.BITSPERSAMPLE, bits);
                 tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);

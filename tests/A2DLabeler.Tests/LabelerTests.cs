@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using BitMiracle.LibTiff.Classic;
 using GalaSoft.MvvmLight.Messaging;
 using SegmentationData.DataLoaders.DataLoaderLabeling;
 using SegmentationData.Events;
@@ -32,15 +31,7 @@ namespace A2DLabeler.Tests
             Assert.Null(created);
             Assert.Equal("Error creating data collection, no image data found.", error);
 
-            using (Tiff tiff = Tiff.Open(Path.Combine(folder, "a.tif"), "w"))
-            {
-                tiff.SetField(TiffTag.IMAGEWIDTH, 2);
-                tiff.SetField(TiffTag.IMAGELENGTH, 1);
-                tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
-                tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
-                tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
-                tiff.WriteScanline(new byte[] { 10, 20 }, 0);
-            }
+            IolWrapperTests.WriteTiff(folder, "a.tif", 8, new byte[] { 10, 20 });
             Messenger.Default.Send(new InitProjectEvent { ProjectPath = folder, Name = "cells" });
 
             Assert.Equal(folder, created);

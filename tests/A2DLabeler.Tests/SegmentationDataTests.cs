@@ -1,12 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using BitMiracle.LibTiff.Classic;
 using IOLWrapper;
 using SegmentationData.DataLoaders.DataLoaderLabeling;
 using SegmentationData.Exceptions;
 using SegmentationData.Interfaces;
 using Xunit;
+using Progress = A2DLabeler.Tests.IolWrapperTests.Progress;
 
 namespace A2DLabeler.Tests
 {
@@ -19,24 +19,7 @@ namespace A2DLabeler.Tests
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        private class Progress : IProgressSynchronization
-        {
-            public bool IsSynchronizationCanceled { get; set; }
-            public double SynchronizationProgress { get; set; }
-        }
-
-        private void WriteTiff(string name)
-        {
-            using (Tiff tiff = Tiff.Open(Path.Combine(folder, name), "w"))
-            {
-                tiff.SetField(TiffTag.IMAGEWIDTH, 2);
-                tiff.SetField(TiffTag.IMAGELENGTH, 1);
-                tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
-                tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
-                tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
-                tiff.WriteScanline(new byte[] { 10, 20 }, 0);
-            }
-        }
+        private void WriteTiff(string name) => IolWrapperTests.WriteTiff(folder, name, 8, new byte[] { 10, 20 });
 
         private static ISeries GraySeries(IProject project) => project.SeriesList.Single(s => s.DeviceSegments.Count == 0);
 
