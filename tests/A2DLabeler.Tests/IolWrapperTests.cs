@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using BitMiracle.LibTiff.Classic;
 using IOLWrapper;
+using System.Windows.Media;
 using Xunit;
 
 namespace A2DLabeler.Tests
@@ -110,7 +111,7 @@ namespace A2DLabeler.Tests
         }
 
         [Fact]
-        public void SeriesCreatedFromASource_ReadsBackItsSourceAndDescription()
+        public void SeriesCreatedFromASource_ReadsBackItsSourceDescriptionAndLabels()
         {
             WriteTiff("a.tif", 8, new byte[] { 1, 2 });
             using (ManagedProject created = Create())
@@ -122,6 +123,8 @@ namespace A2DLabeler.Tests
                 ManagedSeries labeled = created.getSeries(created.createSeries(creation, source));
                 created.setSeriesDescription(labeled, "cells");
                 Assert.Equal("cells", labeled.getDescription());
+                created.insertSeriesLabel(new ManagedLabel("membrane", Color.FromArgb(255, 0, 0, 255), 1), labeled.getId(), 0);
+                created.insertSeriesLabel(new ManagedLabel("nucleus", Color.FromArgb(255, 255, 0, 0), 2), labeled.getId(), 1);
             }
 
             using (ManagedProject project = ManagedProjectBrowser.openProject(folder))
@@ -130,7 +133,10 @@ namespace A2DLabeler.Tests
                 Assert.True(labeled.hasSource());
                 Assert.Equal("Grayscale", project.getSeries(labeled.getSourceId()).getName());
                 Assert.Equal("cells", labeled.getDescription());
-                Assert.Empty(project.getSeriesLabels(labeled.getId()));
+                var labels = project.getSeriesLabels(labeled.getId());
+                Assert.Equal(new[] { "membrane", "nucleus" }, labels.Select(l => l.getName()));
+                Assert.Equal(new[] { 1, 2 }, labels.Select(l => l.getIdentifier()));
+                Assert.Equal(Color.FromArgb(255, 255, 0, 0), labels[1].getColor());
                 Assert.Empty(project.getAllImages(labeled.getId()));
             }
         }
