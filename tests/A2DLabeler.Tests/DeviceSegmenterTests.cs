@@ -25,7 +25,7 @@ namespace A2DLabeler.Tests
                 before.PendingInferenceServerPort = 8102;
                 before.ApplyConfigCommand.Execute(null);
 
-                // the settings as the next start reads them
+                // the settings as a new settings view reads them
                 var after = new MiscConfigViewModel();
                 Assert.Equal("trainhost", after.PendingTrainingServerName);
                 Assert.Equal(8101u, after.PendingTrainingServerPort);
