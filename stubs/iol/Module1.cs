@@ -186,7 +186,7 @@ internal static unsafe class Module1
 	private static ImageMediaRecord Of(ImageMedia* media) => Held<ImageMediaRecord>(media->record);
 	private static SampleRecord Of(Sample* sample) => Held<SampleRecord>(sample->record);
 	private static LabelRecord Of(Label* label) => Held<LabelRecord>(label->record);
-	private static ProjectRecord Of(ProjectInterface* project) => Held<ProjectRecord>(project->record);
+	private static ProjectRecord Of(ProjectInterface* project) => Held<ProjectRecord>(project->record).Current();
 
 	public static string GetSeriesId(Series* series) => Of(series).Id;
 	public static string GetSeriesName(Series* series) => Of(series).Name;
@@ -258,7 +258,7 @@ internal static unsafe class Module1
 	public static Response* CreateProject(string path, ProjectSynchronizationHandlerImpl* handler, std.NativeProjectHandle* result) => Run(() =>
 	{
 		ProjectRecord project = new ProjectRecord { Path = path, Name = Path.GetFileName(Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar)) };
-		if (Synchronize(project, handler))
+		if (Synchronize(project, handler) && project.Samples.Count > 0) // a folder without images stores no collection, so that the next try creates it
 		{
 			project.Save();
 		}
@@ -288,7 +288,10 @@ internal static unsafe class Module1
 	public static Response* SetProjectName(ProjectInterface* project, string name) => Run(() =>
 	{
 		Of(project).Name = name;
-		Of(project).Save();
+		if (ProjectRecord.Exists(Of(project).Path))
+		{
+			Of(project).Save();
+		}
 	});
 
 	public static Response* GetAllSeries(ProjectInterface* project, out IntPtr[] series)

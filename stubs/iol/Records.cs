@@ -70,6 +70,10 @@ namespace iol.details
 		public List<ImageRecord> Images = new List<ImageRecord>();
 		public List<ImageMediaRecord> Media = new List<ImageMediaRecord>();
 
+		/// The record that every open handle of a collection folder shares, by the full path of its iol.db.
+		private static readonly Dictionary<string, ProjectRecord> Opened = new Dictionary<string, ProjectRecord>(StringComparer.OrdinalIgnoreCase);
+		private System.DateTime storedAt;
+
 		public static bool Exists(string path) => File.Exists(System.IO.Path.Combine(path, DatabaseName));
 
 		public static ProjectRecord Load(string path)
@@ -80,10 +84,39 @@ namespace iol.details
 				throw new IOException("The data collection database is empty.");
 			}
 			project.Path = path;
+			project.storedAt = File.GetLastWriteTimeUtc(System.IO.Path.Combine(path, DatabaseName));
 			return project;
 		}
 
-		public void Save() => File.WriteAllText(System.IO.Path.Combine(this.Path, DatabaseName), JsonConvert.SerializeObject(this));
+		/// What iol.db holds now, shared by every handle of this collection: the record last stored here, read again when iol.db changed since.
+		/// A collection that was never stored stays as it is.
+		public ProjectRecord Current()
+		{
+			string file = System.IO.Path.GetFullPath(System.IO.Path.Combine(this.Path, DatabaseName));
+			lock (Opened)
+			{
+				if (!File.Exists(file))
+				{
+					return this;
+				}
+				if (!Opened.TryGetValue(file, out ProjectRecord project) || project.storedAt != File.GetLastWriteTimeUtc(file))
+				{
+					Opened[file] = project = Load(this.Path);
+				}
+				return project;
+			}
+		}
+
+		public void Save()
+		{
+			string file = System.IO.Path.GetFullPath(System.IO.Path.Combine(this.Path, DatabaseName));
+			lock (Opened)
+			{
+				File.WriteAllText(file, JsonConvert.SerializeObject(this));
+				this.storedAt = File.GetLastWriteTimeUtc(file);
+				Opened[file] = this;
+			}
+		}
 
 		public static string[] ImageFiles(string path) => Directory.GetFiles(path)
 			.Where(f => f.EndsWith(".tif", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".tiff", StringComparison.OrdinalIgnoreCase))

@@ -30,13 +30,14 @@ namespace A2DLabeler.Tests
             Messenger.Default.Send(new InitProjectEvent { ProjectPath = empty, Name = "empty" });
             Assert.Null(created);
             Assert.Equal("Error creating data collection, no image data found.", error);
+            Assert.False(new ProjectBrowser().ProjectExists(empty));
 
-            IolWrapperTests.WriteTiff(folder, "a.tif", 8, new byte[] { 10, 20 });
-            Messenger.Default.Send(new InitProjectEvent { ProjectPath = folder, Name = "cells" });
+            IolWrapperTests.WriteTiff(empty, "a.tif", 8, new byte[] { 10, 20 });
+            Messenger.Default.Send(new InitProjectEvent { ProjectPath = empty, Name = "cells" });
 
-            Assert.Equal(folder, created);
+            Assert.Equal(empty, created);
             Assert.Equal(100, initializing.SynchronizationProgress);
-            Assert.Equal("cells", new ProjectBrowser().OpenProject(folder).Name);
+            Assert.Equal("cells", new ProjectBrowser().OpenProject(empty).Name);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace A2DLabeler.Tests
 
         private void WriteTiff(string name) => IolWrapperTests.WriteTiff(folder, name, 8, new byte[] { 10, 20 });
 
-        private static ISeries GraySeries(IProject project) => project.SeriesList.Single(s => s.DeviceSegments.Count == 0);
+        private static ISeries GraySeries(IProject project) => project.SeriesList.Single(s => s.SourceSeries == null);
 
         [Fact]
         public void CreateProject_FindsTheGrayscaleSeriesOfTheImages()
@@ -65,15 +65,20 @@ namespace A2DLabeler.Tests
         }
 
         [Fact]
-        public void SynchronizeProject_PicksUpAnImageAddedToTheFolder()
+        public void SynchronizeProject_PicksUpAnImageAddedToTheFolder_AndOpenHandlesKeepWhatEachOtherStored()
         {
             WriteTiff("a.tif");
-            browser.CreateProject(folder, new Progress());
+            IProject created = browser.CreateProject(folder, new Progress());
+            IProject opened = browser.OpenProject(folder);
             WriteTiff("b.tif");
 
             browser.SynchronizeProject(folder, new Progress());
+            created.CreateSeries("Labeled", GraySeries(created));
+            opened.CreateSeries("Other", GraySeries(opened));
 
-            Assert.Equal(2, GraySeries(browser.OpenProject(folder)).Images.Count);
+            IProject reopened = browser.OpenProject(folder);
+            Assert.Equal(2, GraySeries(reopened).Images.Count);
+            Assert.Equal(new[] { "Grayscale", "Labeled", "Other" }, reopened.SeriesList.Select(s => s.Name).OrderBy(n => n));
         }
 
         [Fact]
