@@ -127,7 +127,7 @@ namespace MlServer
                 case "GET api/v1/list-classes":
                     return new JObject { ["data"] = new JArray(data.Select(d => d.ClassName).Distinct()) };
                 case "GET api/v1/get-data":
-                    return GetData(query["data_name"]);
+                    return GetData(query["data_name"], query["resize_x"], query["resize_y"]);
                 case "GET api/v1/get-all-data":
                     return new JObject { ["data"] = new JArray(Select(query["project_name"], query["class_name"]).Select(d => d.Images())) };
                 case "POST api/v1/delete-data":
@@ -159,7 +159,7 @@ namespace MlServer
                 case "POST api/v1/eval-dnn":
                     return new JObject { ["evaluation_results"] = new JArray(Selected(FindProject((string)body["project_name"])).Select(Evaluate)) };
                 case "GET api/v1/available-devices":
-                    return new JArray(projects.Select(p => p.Name));
+                    return new JArray(projects.Where(p => p.Trained).Select(p => p.Name));
                 case "GET api/v1/logs":
                     return new JObject { ["logs"] = new JArray(logs) };
             }
@@ -202,8 +202,18 @@ namespace MlServer
             var className = (string)training["class_name"];
             var uploaded = new JArray();
             var updated = new JArray();
-            foreach (var item in training["data_set"] ?? new JArray())
+            var items = (training["data_set"] ?? new JArray()).ToList();
+            // every image is decoded before anything is stored, so that a refused upload stores nothing
+            var sizes = items.Select(item =>
             {
+                using (var image = ImageAnalysis.Decode((string)item["image"]))
+                {
+                    return image.Size;
+                }
+            }).ToList();
+            for (var i = 0; i < items.Count; i++)
+            {
+                var item = items[i];
                 var dataName = (string)item["data_name"];
                 var userTag = (string)item["user_tag"];
                 var stored = data.FirstOrDefault(d => dataName != null ? d.Name == dataName : userTag != null && d.ClassName == className && d.UserTag == userTag);
@@ -230,11 +240,8 @@ namespace MlServer
                 stored.PixelSize = (float?)item["pixel_size"] ?? 0;
                 stored.UserTag = userTag;
                 stored.TimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.ffffff");
-                using (var image = ImageAnalysis.Decode(stored.Image))
-                {
-                    stored.Width = image.Width;
-                    stored.Height = image.Height;
-                }
+                stored.Width = sizes[i].Width;
+                stored.Height = sizes[i].Height;
             }
 
             Log("INFO", string.Format("Class {0}: {1} data uploaded, {2} updated", className, uploaded.Count, updated.Count));
@@ -251,7 +258,7 @@ namespace MlServer
             return data.Where(d => project.DataNames.Contains(d.Name));
         }
 
-        private JObject GetData(string dataName)
+        private JObject GetData(string dataName, string resizeX, string resizeY)
         {
             var stored = data.FirstOrDefault(d => d.Name == dataName);
             if (stored == null)
@@ -259,7 +266,16 @@ namespace MlServer
                 throw new ServerError(400, "bad request", "No data were found. Perhaps the data are private.");
             }
 
-            return stored.Images();
+            var images = stored.Images();
+            if (resizeX != null || resizeY != null)
+            {
+                foreach (var key in new[] { "image", "segmentation_image", "keypoint_image" }.Where(k => images[k].Type == JTokenType.String))
+                {
+                    images[key] = ImageAnalysis.Resize((string)images[key], resizeX != null ? int.Parse(resizeX) : stored.Width, resizeY != null ? int.Parse(resizeY) : stored.Height);
+                }
+            }
+
+            return images;
         }
 
         private JObject DeleteData(JObject details, bool all)

@@ -65,11 +65,23 @@ namespace A2DLabeler.Tests
             server.Start();
             try
             {
-                // MLWS' Training holds WPF points, which Mono cannot load: the project is created over HTTP
+                // MLWS' Training holds WPF points, which Mono cannot load: the projects are created and trained over HTTP, as the client calls
                 using (var client = new WebClient())
                 {
-                    client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                    client.UploadString($"http://127.0.0.1:{port}/api/v1/create-project", "{\"project_name\": \"Chip_2026-12-10-02-00\", \"class_name\": \"Chip\"}");
+                    string Call(string endpoint, string json)
+                    {
+                        client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                        return json == null ? client.DownloadString($"http://127.0.0.1:{port}/api/v1/{endpoint}") : client.UploadString($"http://127.0.0.1:{port}/api/v1/{endpoint}", json);
+                    }
+
+                    Call("upload-train-data", "{\"class_name\": \"Chip\", \"data_set\": [{\"image\": \"" + WebServiceTests.Tiff(2, 2, 90) + "\"}]}");
+                    Call("create-project", "{\"project_name\": \"Chip_2026-12-10-02-00\", \"class_name\": \"Chip\"}");
+                    Call("create-project", "{\"project_name\": \"Chip_untrained\", \"class_name\": \"Chip\"}");
+                    Call("train-dnn", "{\"project_name\": \"Chip_2026-12-10-02-00\", \"train_parameters\": {\"max_epochs\": 2}}");
+                    while (Call("train-is-done", null).Contains("\"is_done\":0"))
+                    {
+                        Call("train-get-status", null);
+                    }
                 }
 
                 var devices = await new SegmenterZoom.Utilities.MlServer().GetAvailableDevicesAsync("http://127.0.0.1", (uint)port);

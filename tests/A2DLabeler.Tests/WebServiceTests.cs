@@ -67,6 +67,7 @@ namespace A2DLabeler.Tests
             });
             Post("upload-train-data", new { class_name = "Wire", data_set = new[] { new { image, segmentation_image = image, keypoint_image = image, pixel_size = 1f, user_tag = "hash-3" } } });
             Post("create-project", new { project_name = "Chip_1", class_name = "Chip" });
+            Assert.Throws<WebException>(() => Post("upload-train-data", new { class_name = "Chip", data_set = new[] { new { image = "bm90IGFuIGltYWdl" } } }));
 
             var names = webService.ListData(new ProjectDetails { ClassName = "Chip" });
             Assert.Equal(2, names.Count);
@@ -82,6 +83,10 @@ namespace A2DLabeler.Tests
             Assert.Equal(new Size(6, 4), dataItem.Image.Size);
             Assert.Equal(200, ((Bitmap)dataItem.Image).GetPixel(5, 3).R);
             Assert.Equal(1, ((Bitmap)dataItem.SegmentationImage).GetPixel(0, 0).R);
+            var resized = webService.GetData(new ProjectDetails { DataName = names[0], DesiredSizeX = 12, DesiredSizeY = 8 });
+            Assert.Equal(new Size(12, 8), resized.Image.Size);
+            Assert.Equal(new Size(12, 8), resized.KeyPointImage.Size);
+            Assert.Equal(1, ((Bitmap)resized.SegmentationImage).GetPixel(11, 7).R);
 
             var allData = webService.GetAllData(new ProjectDetails { ProjectName = "Chip_1" });
             Assert.Equal(new[] { image, segmentation, segmentation }, new[] { allData[0].ImageBase64, allData[0].SegmentationImageBase64, allData[0].KeyPointImageBase64 });
@@ -131,7 +136,7 @@ namespace A2DLabeler.Tests
             }
         }
 
-        private static string Tiff(int width, int height, int gray)
+        internal static string Tiff(int width, int height, int gray)
         {
             using (var bitmap = new Bitmap(width, height))
             using (var stream = new MemoryStream())
