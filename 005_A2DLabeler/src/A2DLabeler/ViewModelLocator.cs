@@ -28,9 +28,10 @@ namespace SegmenterZoom.ViewModel
                 ImageThumbs = Create<ImageThumbsViewModel>();
             }
             ImageThumbsButton = Create<ImageThumbsButtonViewModel>();
+            // the thumbnails answer the device that ConfigViewModel selects at start with the server's image counts, which the training needs
+            Training = Create<TrainingViewModel>();
             Config = Create<ConfigViewModel>();
             MiscConfig = Create<MiscConfigViewModel>();
-            Training = Create<TrainingViewModel>();
             TrainingProgress = Create<TrainingProgressViewModel>();
             LinePlot = Create<LinePlotViewModel>();
             Help = Create<HelpViewModel>();

@@ -54,6 +54,7 @@ namespace SegmenterZoom.ViewModel
             {
                 serverName = Settings.Default.ServerName.Substring("http//:".Length);
                 Messenger.Default.Register<TrainingCompletedEvent>(this, ReceiveTrainingCompletedEvent);
+                Messenger.Default.Register<ServerNameChangedEvent>(this, ServerNameChangedEventHandler);
                 IsCleanCacheFlagFilePresent();
 
                 searchPattern = ConfigurationManager.AppSettings["WildCard"];

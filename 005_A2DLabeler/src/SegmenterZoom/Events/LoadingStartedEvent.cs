@@ -6,7 +6,8 @@ namespace SegmenterZoom.Events
     {
         public string LoadingMessage { get; set; }
         public Visibility LoadingSpinnerVisibility { get; set; }
-        public Visibility LoadingProgressVisibility { get; set; }
+        /// <summary>Hidden unless the sender gives a progress.</summary>
+        public Visibility LoadingProgressVisibility { get; set; } = Visibility.Hidden;
         public double LoadingProgress { get; set; }
     }
 }

@@ -4,7 +4,8 @@ namespace SegmentationData.Events
     {
         None = 0,
         Debug,
-        Information,
+        Info,
+        Information = Info,
         Warning,
         Error,
         Critical,
