@@ -287,10 +287,11 @@ internal static unsafe class Module1
 
 	public static Response* SetProjectName(ProjectInterface* project, string name) => Run(() =>
 	{
-		Of(project).Name = name;
-		if (ProjectRecord.Exists(Of(project).Path))
+		ProjectRecord record = Of(project);
+		record.Name = name;
+		if (ProjectRecord.Exists(record.Path))
 		{
-			Of(project).Save();
+			record.Save();
 		}
 	});
 
@@ -316,25 +317,28 @@ internal static unsafe class Module1
 		seriesId = created.Id;
 		return Run(() =>
 		{
-			created.SourceId = source == null ? null : Find(Of(project).Series, Of(source).Id, "series").Id;
-			Of(project).Series.Add(created);
-			Of(project).Save();
+			ProjectRecord record = Of(project);
+			created.SourceId = source == null ? null : Find(record.Series, Of(source).Id, "series").Id;
+			record.Series.Add(created);
+			record.Save();
 		});
 	}
 
 	public static Response* SetSeriesDescription(ProjectInterface* project, Series* series, string description) => Run(() =>
 	{
-		Find(Of(project).Series, Of(series).Id, "series").Description = description;
+		ProjectRecord record = Of(project);
+		Find(record.Series, Of(series).Id, "series").Description = description;
 		Of(series).Description = description;
-		Of(project).Save();
+		record.Save();
 	});
 
 	public static Response* InsertSeriesLabel(ProjectInterface* project, Label* label, string seriesId, int index) => Run(() =>
 	{
 		LabelRecord inserted = Of(label).Copy<LabelRecord>();
 		inserted.Index = index;
-		Find(Of(project).Series, seriesId, "series").Labels.Add(inserted);
-		Of(project).Save();
+		ProjectRecord record = Of(project);
+		Find(record.Series, seriesId, "series").Labels.Add(inserted);
+		record.Save();
 	});
 
 	public static Response* GetSeriesLabels(ProjectInterface* project, string seriesId, out IntPtr[] labels)
@@ -350,8 +354,9 @@ internal static unsafe class Module1
 		IntPtr[] found = null;
 		Response* response = Run(() =>
 		{
-			string id = Find(Of(project).Series, seriesId, "series").Id;
-			found = Of(project).Images.Where(i => i.SeriesId == id).Select(i => (IntPtr)NewImage(i.Copy<ImageRecord>())).ToArray();
+			ProjectRecord record = Of(project);
+			string id = Find(record.Series, seriesId, "series").Id;
+			found = record.Images.Where(i => i.SeriesId == id).Select(i => (IntPtr)NewImage(i.Copy<ImageRecord>())).ToArray();
 		});
 		images = found;
 		return response;
@@ -398,19 +403,21 @@ internal static unsafe class Module1
 		imageId = registered.Id;
 		return Run(() =>
 		{
-			Find(Of(project).Series, registered.SeriesId, "series");
-			Find(Of(project).Samples, registered.SampleId, "sample");
-			Of(project).Media.Add(registeredMedia);
-			Of(project).Images.Add(registered);
-			Of(project).Save();
+			ProjectRecord record = Of(project);
+			Find(record.Series, registered.SeriesId, "series");
+			Find(record.Samples, registered.SampleId, "sample");
+			record.Media.Add(registeredMedia);
+			record.Images.Add(registered);
+			record.Save();
 		});
 	}
 
 	public static Response* UpdateImageMedia(ProjectInterface* project, ImageMedia* media) => Run(() =>
 	{
-		List<ImageMediaRecord> stored = Of(project).Media;
+		ProjectRecord record = Of(project);
+		List<ImageMediaRecord> stored = record.Media;
 		stored[stored.IndexOf(Find(stored, Of(media).Id, "image media"))] = Of(media).Copy<ImageMediaRecord>();
-		Of(project).Save();
+		record.Save();
 	});
 
 	#endregion

@@ -78,13 +78,14 @@ namespace iol.details
 
 		public static ProjectRecord Load(string path)
 		{
-			ProjectRecord project = JsonConvert.DeserializeObject<ProjectRecord>(File.ReadAllText(System.IO.Path.Combine(path, DatabaseName)));
+			string file = System.IO.Path.Combine(path, DatabaseName);
+			ProjectRecord project = JsonConvert.DeserializeObject<ProjectRecord>(File.ReadAllText(file));
 			if (project == null)
 			{
 				throw new IOException("The data collection database is empty.");
 			}
 			project.Path = path;
-			project.storedAt = File.GetLastWriteTimeUtc(System.IO.Path.Combine(path, DatabaseName));
+			project.storedAt = File.GetLastWriteTimeUtc(file);
 			return project;
 		}
 
