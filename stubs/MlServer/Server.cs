@@ -269,9 +269,11 @@ namespace MlServer
             var images = stored.Images();
             if (resizeX != null || resizeY != null)
             {
+                var width = resizeX != null ? int.Parse(resizeX) : stored.Width;
+                var height = resizeY != null ? int.Parse(resizeY) : stored.Height;
                 foreach (var key in new[] { "image", "segmentation_image", "keypoint_image" }.Where(k => images[k].Type == JTokenType.String))
                 {
-                    images[key] = ImageAnalysis.Resize((string)images[key], resizeX != null ? int.Parse(resizeX) : stored.Width, resizeY != null ? int.Parse(resizeY) : stored.Height);
+                    images[key] = ImageAnalysis.Resize((string)images[key], width, height);
                 }
             }
 
