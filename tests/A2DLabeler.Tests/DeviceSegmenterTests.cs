@@ -1,4 +1,6 @@
+using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
+using MLWS;
 using SegmenterZoom.Events;
 using SegmenterZoom.ViewModel;
 using Xunit;
@@ -40,6 +42,48 @@ namespace A2DLabeler.Tests
                 before.PendingInferenceServerName = inferenceServer;
                 before.PendingInferenceServerPort = inferencePort;
                 before.ApplyConfigCommand.Execute(null);
+            }
+        }
+
+        [Fact]
+        public void AnEditedDeviceKeepsItsSegmentWeightsOnTheServerAndAnEditWithAnInvalidColourKeepsTheDevice()
+        {
+            var server = WebServiceTests.StartServer();
+            var settings = SegmenterZoom.Properties.Settings.Default;
+            string serverName = settings.TrainServerName, deviceConfig = settings.DeviceConfig;
+            uint serverPort = settings.TrainServerPort;
+            try
+            {
+                settings.TrainServerName = "http://127.0.0.1";
+                settings.TrainServerPort = (uint)server.Port;
+                var config = new ConfigViewModel();
+                config.AddNewDeviceCommand.Execute(null);
+                config.PendingDevice.Name = "Chip";
+                config.AddNewSegmentCommand.Execute(null);
+                config.AddNewSegmentCommand.Execute(null);
+                config.PendingDeviceSegmentList[0].Weight = 2;
+                config.PendingDeviceSegmentList[1].Weight = 3;
+                config.ApplyPendingDeviceCommand.Execute(null);
+
+                config.EditItemCommand.Execute("Chip");
+                config.ApplyPendingDeviceCommand.Execute(null);
+
+                var stored = new WebService(settings.TrainServerName, server.Port).GetDeviceConfiguration().Single(d => d.DeviceName == "Chip");
+                Assert.Equal(new[] { 1f, 2f, 3f }, stored.ClassWeights);
+
+                config.EditItemCommand.Execute("Chip");
+                config.PendingDeviceSegmentList[0].Color = "#12345";
+                config.ApplyPendingDeviceCommand.Execute(null);
+
+                Assert.Contains(config.DeviceList, d => d.Name == "Chip");
+            }
+            finally
+            {
+                server.Stop();
+                settings.TrainServerName = serverName;
+                settings.TrainServerPort = serverPort;
+                settings.DeviceConfig = deviceConfig;
+                settings.Save();
             }
         }
     }

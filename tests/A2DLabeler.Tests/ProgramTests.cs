@@ -1,7 +1,6 @@
 using System.IO;
 using System.Threading.Tasks;
 using System.Net;
-using System.Net.Sockets;
 using SegmenterZoom.FeatureToggles;
 using SegmenterZoom.Utilities;
 using Xunit;
@@ -57,12 +56,8 @@ namespace A2DLabeler.Tests
         [Fact]
         public async Task TheMlServerListsTheTrainedDevices()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new MlServer.Server(port);
-            server.Start();
+            var server = WebServiceTests.StartServer();
+            int port = server.Port;
             try
             {
                 // MLWS' Training holds WPF points, which Mono cannot load: the projects are created and trained over HTTP, as the client calls

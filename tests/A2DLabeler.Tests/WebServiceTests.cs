@@ -21,13 +21,20 @@ namespace A2DLabeler.Tests
 
         public WebServiceTests()
         {
+            server = StartServer();
+            webService = new WebService("http://127.0.0.1", server.Port);
+        }
+
+        /// <summary>Starts the ML server stand-in on a free port of this machine.</summary>
+        internal static MlServer.Server StartServer()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            server = new MlServer.Server(port);
+            var server = new MlServer.Server(port);
             server.Start();
-            webService = new WebService("http://127.0.0.1", port);
+            return server;
         }
 
         public void Dispose()

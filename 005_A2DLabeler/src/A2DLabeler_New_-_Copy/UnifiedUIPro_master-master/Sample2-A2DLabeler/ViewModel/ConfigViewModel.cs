@@ -156,6 +156,10 @@ namespace SegmenterZoom.ViewModel
 	        DeviceListPopUpIsOpen = false;
 			PendingDeviceEditVisibility = Visibility.Hidden;
 
+			// Check segment names and colors and set weights
+            if (!ApplySegmentChanges())
+                return;
+
             // check if the new device name is valid, if adding new device
             if (addingNewDevice)
             {
@@ -182,10 +186,6 @@ namespace SegmenterZoom.ViewModel
                 var existing = DeviceList.FirstOrDefault(d => d.Name == pendingDeviceName);
                 DeviceList.Remove(existing);
             }
-
-			// Check segment names and colors and set weights
-            if (!ApplySegmentChanges())
-                return;
 
             // set the weight of the keypoints
             ApplyKeyPointChanges();
@@ -252,7 +252,6 @@ namespace SegmenterZoom.ViewModel
             PendingDevice.SegmentWeights = new List<float>(PendingDeviceSegmentList.Select(w => w.Weight));
             PendingDevice.Segments = PendingDevice.SegmentWeights.Count;
             PendingDevice.DeviceSegments = new ObservableCollection<IDeviceSegment>(PendingDeviceSegmentList);
-            PendingDevice.SegmentWeights.Insert(0, 1f);
             return true;
         }
 
@@ -475,7 +474,8 @@ namespace SegmenterZoom.ViewModel
 					var classColors = new List<string> { "Transparent" };
 					classColors.AddRange(device.SegmentColors);
 
-					var classWeights = new List<float>(device.SegmentWeights);
+					var classWeights = new List<float> { 1.0f };
+					classWeights.AddRange(device.SegmentWeights);
 
 					var keyPointNames = new List<string> { "0" };
 					var keyPointColors = new List<string> { "Transparent" };
