@@ -38,6 +38,7 @@ namespace IOLWrapper
 			if (A_0)
 			{
 				Module1.delete((void*)this.m_Instance, 24UL);
+				this.m_Instance = null;
 				GC.KeepAlive(this);
 			}
 			else

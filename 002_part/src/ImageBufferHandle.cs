@@ -15,6 +15,7 @@ namespace IOLWrapper
 			{
 				Module1.ClearByteBuffer(instance);
 				Module1.delete((void*)instance, 24UL);
+				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}

@@ -16,6 +16,7 @@ namespace IOLWrapper
 			{
 				Module1.gb(instance);
 				Module1.delete((void*)instance, 120UL);
+				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}

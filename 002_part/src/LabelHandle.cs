@@ -47,6 +47,7 @@ namespace IOLWrapper
 			{
 				Module1.DestroyLabel(instance);
 				Module1.delete((void*)instance, 8UL);
+				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}

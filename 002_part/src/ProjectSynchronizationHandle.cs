@@ -15,6 +15,7 @@ namespace IOLWrapper
 			if (instance != null)
 			{
 				Module1.ft(instance, 1U);
+				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}

@@ -47,6 +47,7 @@ namespace IOLWrapper
 			{
 				Module1.DestroyResponse(instance);
 				Module1.delete((void*)instance, 16UL);
+				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}

@@ -52,6 +52,7 @@ namespace IOLWrapper
 			{
 				Module1.DestroySample(instance);
 				Module1.delete((void*)instance, 8UL);
+				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}

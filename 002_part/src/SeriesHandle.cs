@@ -21,6 +21,7 @@ namespace IOLWrapper
 			{
 				Module1.fy(instance);
 				Module1.delete((void*)instance, 208UL);
+				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}

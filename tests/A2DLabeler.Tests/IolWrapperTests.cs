@@ -213,6 +213,29 @@ namespace A2DLabeler.Tests
         }
 
         [Fact]
+        public void HandlesDisposedTwice_ReleaseTheirNativeObjectOnce()
+        {
+            WriteTiff("a.tif", 8, new byte[] { 1, 2 });
+            ManagedProject project = Create();
+            ManagedSeries series = project.getAllSeries().Single();
+            ManagedImage image = project.getAllImages(series.getId()).Single();
+            IDisposable[] handles =
+            {
+                project.getSample(image.getSampleId()), project.getImageMedia(image.getImageMediaId()), image.getCreationDate(), new ManagedImageBuffer(2UL),
+                new ManagedLabel("membrane", Color.FromArgb(255, 0, 0, 255), 1), new ManagedProjectSynchronizationHandler(new Progress()), image, series, project
+            };
+            foreach (IDisposable handle in handles)
+            {
+                handle.Dispose();
+                handle.Dispose();
+            }
+            using (ManagedProject reopened = ManagedProjectBrowser.openProject(folder))
+            {
+                Assert.Equal(new[] { "a.tif" }, SampleNames(reopened, reopened.getAllSeries().Single()));
+            }
+        }
+
+        [Fact]
         public void MissingOrUnreadableDatabaseAndUnknownIds_ThrowIOLException()
         {
             Assert.Throws<IOLException>(() => ManagedProjectBrowser.openProject(folder));
