@@ -47,6 +47,9 @@ namespace A2DLabeler.Tests
             user.LastName = "Hopper";
             Assert.Equal(new[] { "Last", "Full", "Initials" }, raised);
             Assert.Equal("GH", user.Initials);
+            user.FirstName = "";
+            user.LastName = null;
+            Assert.Equal("", user.Initials);
         }
     }
 }

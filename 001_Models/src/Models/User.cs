@@ -15,7 +15,7 @@ namespace UnifiedUI.Models
         public string LastName { get { return lastName; } set { lastName = value; LastNameChanged?.Invoke(this, EventArgs.Empty); FullNameChanged?.Invoke(this, EventArgs.Empty); InitialsChanged?.Invoke(this, EventArgs.Empty); } }
         public ContentControl Avatar { get { return avatar; } set { avatar = value; AvatarChanged?.Invoke(this, EventArgs.Empty); } }
         public string FullName { get { return (FirstName + " " + LastName).Trim(' '); } }
-        public string Initials { get { if (string.IsNullOrEmpty(FirstName)) { if (LastName.Length > 1) return LastName.Substring(0, 2).ToUpperInvariant(); else return LastName.Substring(0, 1).ToUpperInvariant(); } else if (string.IsNullOrEmpty(LastName)) { if (FirstName.Length > 1) return FirstName.Substring(0, 2).ToUpperInvariant(); else return FirstName.Substring(0, 1).ToUpperInvariant(); } else return (FirstName.Substring(0, 1) + LastName.Substring(0, 1)).ToUpperInvariant(); } }
+        public string Initials { get { if (string.IsNullOrEmpty(FirstName)) { if (string.IsNullOrEmpty(LastName)) return string.Empty; if (LastName.Length > 1) return LastName.Substring(0, 2).ToUpperInvariant(); else return LastName.Substring(0, 1).ToUpperInvariant(); } else if (string.IsNullOrEmpty(LastName)) { if (FirstName.Length > 1) return FirstName.Substring(0, 2).ToUpperInvariant(); else return FirstName.Substring(0, 1).ToUpperInvariant(); } else return (FirstName.Substring(0, 1) + LastName.Substring(0, 1)).ToUpperInvariant(); } }
 
         public event EventHandler FirstNameChanged;
         public event EventHandler LastNameChanged;
