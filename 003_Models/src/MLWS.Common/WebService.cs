@@ -559,7 +559,8 @@ namespace MLWS
 
             ReduceImageSize(imageFileName, renamedOutput, resizeWidthTo, resizeHeightTo, ref imageHash, messageCallback);
 
-            return new BitmapImage(new Uri(renamedOutput, UriKind.RelativeOrAbsolute));
+            // without a size to reduce to, ReduceImageSize writes nothing and the image is sent as it is
+            return new BitmapImage(new Uri(resizeWidthTo == 0 || resizeHeightTo == 0 ? imageFileName : renamedOutput, UriKind.RelativeOrAbsolute));
         }
 
         private RestClient InitializeTrainClientDelete(TrainApiEnum apiMethod, DeviceConfiguration deviceName, out RestRequest request)
@@ -700,10 +701,9 @@ namespace MLWS
             }
 
             var imageBytes = Convert.FromBase64String(base64String);
-            using (var ms = new MemoryStream(imageBytes, 0, imageBytes.Length))
-            {
-                return Image.FromStream(ms, true);
-            }
+            // the image reads its stream for as long as it lives, so the stream is not disposed here
+            var ms = new MemoryStream(imageBytes, 0, imageBytes.Length);
+            return Image.FromStream(ms, true);
         }
     }
 }
