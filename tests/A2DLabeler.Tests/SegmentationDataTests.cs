@@ -1,8 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Windows.Media;
+using BitMiracle.LibTiff.Classic;
+using GalaSoft.MvvmLight.Messaging;
 using IOLWrapper;
+using HierarchyIndex = OpenCvSharp.HierarchyIndex;
+using SegmentationData.Containers;
+using SegmentationData.DataLoaders;
+using SegmentationData.DataLoaders.DataLoaderDS;
 using SegmentationData.DataLoaders.DataLoaderLabeling;
+using SegmentationData.Events;
 using SegmentationData.Exceptions;
 using SegmentationData.Interfaces;
 using Xunit;
@@ -79,6 +89,64 @@ namespace A2DLabeler.Tests
             IProject reopened = browser.OpenProject(folder);
             Assert.Equal(2, GraySeries(reopened).Images.Count);
             Assert.Equal(new[] { "Grayscale", "Labeled", "Other" }, reopened.SeriesList.Select(s => s.Name).OrderBy(n => n));
+
+            // an unreadable image fails the synchronization: the collection is restored from its copy
+            var restoreErrors = new List<string>();
+            Messenger.Default.Register<NotificationEvent>(restoreErrors, e => { if (e.NotificationMessage.StartsWith("Error restoring")) restoreErrors.Add(e.NotificationMessage); });
+            File.WriteAllText(Path.Combine(folder, "c.tif"), "not an image");
+            browser.SynchronizeProject(folder, new Progress());
+            Assert.Empty(restoreErrors);
+            Assert.Equal(2, GraySeries(browser.OpenProject(folder)).Images.Count);
+        }
+
+        [Fact]
+        public void PolygonHierarchy_ToOpenCV_LinksEachChildToItsOwnParent()
+        {
+            var root = new PolygonHierarchy();
+            var first = new PolygonHierarchy { PolygonPoints = new PointCollection { new System.Windows.Point(0, 0) } };
+            first.Children.Add(new PolygonHierarchy { PolygonPoints = new PointCollection { new System.Windows.Point(1, 1) } });
+            root.Children.Add(first);
+            root.Children.Add(new PolygonHierarchy { PolygonPoints = new PointCollection { new System.Windows.Point(5, 5) } });
+            var points = new List<PointCollection>();
+            var hierarchy = new List<HierarchyIndex>();
+
+            root.ToOpenCV(points, hierarchy);
+
+            Assert.Equal(new[] { "1 -1 2 -1", "-1 0 -1 -1", "-1 -1 -1 0" }, hierarchy.Select(h => $"{h.Next} {h.Previous} {h.Child} {h.Parent}"));
+        }
+
+        [Fact]
+        public void TiffReader_ReadsThePixelSizeOfTheMetadataUnderAnyCulture()
+        {
+            const TiffTag feiMetadata = (TiffTag)34683;
+            string file = Path.Combine(folder, "fei.tif");
+            Tiff.TiffExtendProc parent = null;
+            parent = Tiff.SetTagExtender(tiff =>
+            {
+                tiff.MergeFieldInfo(new[] { new TiffFieldInfo(feiMetadata, -1, -1, TiffType.ASCII, FieldBit.Custom, true, false, "FEI") }, 1);
+                parent?.Invoke(tiff);
+            });
+            using (Tiff tiff = Tiff.Open(file, "w"))
+            {
+                tiff.SetField(TiffTag.IMAGEWIDTH, 1);
+                tiff.SetField(TiffTag.IMAGELENGTH, 1);
+                tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
+                tiff.SetField(feiMetadata, "<Metadata><PixelSize><X>1.5E-09</X><Y>2.5E-09</Y></PixelSize></Metadata>");
+                tiff.WriteScanline(new byte[1], 0);
+            }
+            Tiff.SetTagExtender(parent);
+            var cache = new ImageCache();
+            cache.Save(file, null);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(new System.Windows.Size(1.5e-9, 2.5e-9), new TiffReader(file, cache).PixelSize);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

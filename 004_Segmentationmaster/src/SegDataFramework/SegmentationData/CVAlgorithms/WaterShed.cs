@@ -51,10 +51,12 @@ namespace SegmentationData.CVAlgorithms
             Cv2.CvtColor(cvImage, colorWatershedInput, ColorConversionCodes.GRAY2BGR);
             Cv2.BilateralFilter(colorWatershedInput, smoothImage, 15, filterSize, filterSize);
             
-            Cv2.Watershed(smoothImage, markerImage);
+            // flood a copy, so that the markers stay as drawn for the next run
+            Mat floodedMarkers = markerImage.Clone();
+            Cv2.Watershed(smoothImage, floodedMarkers);
 
             //make into 8bit
-            markerImage.ConvertTo(binPolyResult, MatType.CV_8U);
+            floodedMarkers.ConvertTo(binPolyResult, MatType.CV_8U);
             Cv2.Threshold(binPolyResult, binPolyResult, 1, 1, ThresholdTypes.Binary);
             //find the polygon
             Cv2.FindContours(

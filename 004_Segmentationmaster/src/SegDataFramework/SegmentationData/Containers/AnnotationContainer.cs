@@ -349,6 +349,7 @@ namespace SegmentationData.Containers
                     poly.PolygonPoints[i] = new Point(tmp.X + shift.X, tmp.Y + shift.Y);
                 }
             }
+            InitilizeAnnotationAfterLoad();
         }
 
         private void CreateVisualObject()

@@ -69,11 +69,12 @@ namespace SegmentationData.Containers
 
             foreach (PolygonHierarchy child in Children)
             {
+                int index = points.IndexOf(child.PolygonPoints);
                 if (child.Children.Count > 0)
                 {
-                    heirarachy[points.Count - 1].Child = points.Count;
+                    heirarachy[index].Child = points.Count;
                 }
-                child.ToOpenCV(points, heirarachy, points.Count - 1);
+                child.ToOpenCV(points, heirarachy, index);
             }
         }
     }

@@ -41,11 +41,11 @@ namespace SegmentationData.DataLoaders
 
                 if (annotation.IsAnchor)
                 {
-                    Cv2.DrawContours(img2, ptz, (int)-1,  (Scalar) annotation.Label, -1, LineTypes.AntiAlias, hierarchy);
+                    Cv2.DrawContours(img2, ptz, (int)-1,  (Scalar) annotation.Label, -1, LineTypes.Link8, hierarchy);
                 }
                 else
                 {
-                    Cv2.DrawContours(img1, ptz, (int)-1, (Scalar)annotation.Label, -1, LineTypes.AntiAlias, hierarchy);
+                    Cv2.DrawContours(img1, ptz, (int)-1, (Scalar)annotation.Label, -1, LineTypes.Link8, hierarchy);
                 }
                 
             }

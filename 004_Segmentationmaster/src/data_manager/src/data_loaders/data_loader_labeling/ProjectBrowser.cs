@@ -58,7 +58,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
 
             try
             {
-                File.Copy(databaseFile, databaseCopyFile);
+                File.Copy(databaseFile, databaseCopyFile, true);
             }
             catch (Exception ex)
             {
@@ -96,7 +96,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                 // The exceptions are handled in the same way as above
                 try
                 {
-                    File.Copy(databaseCopyFile, databaseFile);
+                    File.Copy(databaseCopyFile, databaseFile, true);
                 }
                 catch (Exception ex)
                 {
