@@ -1,9 +1,16 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using MLWS;
+using MLWS.Models;
+using SegmentationData.Events;
 using SegmenterZoom.Events;
 using SegmenterZoom.ViewModel;
 using Xunit;
+
+// the tests share the program's Messenger, whose notifications some of them count, and its settings
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace A2DLabeler.Tests
 {
@@ -76,6 +83,52 @@ namespace A2DLabeler.Tests
                 config.ApplyPendingDeviceCommand.Execute(null);
 
                 Assert.Contains(config.DeviceList, d => d.Name == "Chip");
+                Assert.Equal(Visibility.Visible, config.PendingDeviceEditVisibility);
+            }
+            finally
+            {
+                server.Stop();
+                settings.TrainServerName = serverName;
+                settings.TrainServerPort = serverPort;
+                settings.DeviceConfig = deviceConfig;
+                settings.Save();
+            }
+        }
+
+        [Fact]
+        public void TheFirstServerDeviceIsSelectedWhenNoneIsStored_AReadOnlyDeviceIsEditedWithoutError_AndADeletedDeviceStaysDeleted()
+        {
+            var server = WebServiceTests.StartServer();
+            var settings = SegmenterZoom.Properties.Settings.Default;
+            string serverName = settings.TrainServerName, deviceConfig = settings.DeviceConfig;
+            uint serverPort = settings.TrainServerPort;
+            var errors = new List<string>();
+            Messenger.Default.Register<NotificationEvent>(errors, e => { if (e.NotificationType == AlertLevel.Error) errors.Add(e.NotificationMessage); });
+            try
+            {
+                settings.TrainServerName = "http://127.0.0.1";
+                settings.TrainServerPort = (uint)server.Port;
+                var webService = new WebService(settings.TrainServerName, server.Port);
+                webService.CreateDevice(new DeviceConfiguration
+                {
+                    DeviceName = "Lamella", Preconfigured = true, ClassNames = new List<string> { "Background", "Edge" }, ClassColors = new List<string> { "Transparent", "#00ff00" },
+                    ClassWeights = new List<float> { 1, 1 }, KeypointNames = new List<string> { "0" }, KeypointWeights = new List<float> { 1 }, KeypointRadius = new List<float> { 0 }
+                });
+                var config = new ConfigViewModel();
+                Assert.Same(config.DeviceList.Single(), config.SelectedDevice);
+
+                config.EditItemCommand.Execute("Lamella");
+                config.ApplyPendingDeviceCommand.Execute(null);
+                Assert.Empty(errors);
+
+                config.AddNewDeviceCommand.Execute(null);
+                config.PendingDevice.Name = "Chip";
+                config.AddNewSegmentCommand.Execute(null);
+                config.ApplyPendingDeviceCommand.Execute(null);
+                config.DeleteItemCommand.Execute("Chip");
+
+                Assert.Equal(new[] { "Lamella" }, webService.GetDeviceConfiguration().Select(d => d.DeviceName));
+                Assert.Equal(new[] { "Lamella" }, new ConfigViewModel().DeviceList.Select(d => d.Name));
             }
             finally
             {

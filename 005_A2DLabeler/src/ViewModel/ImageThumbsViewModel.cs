@@ -585,7 +585,7 @@ namespace SegmenterZoom.ViewModel
                             {
                                 foreach(var imageThumb in ImageThumbDbCollection)
                                 {
-                                    bool presentOnServerDb = deviceTrainedVersionImageList.Select(x => x.Name).Contains(imageThumb.Title);
+                                    bool presentOnServerDb = deviceTrainedVersionImageList.Select(x => x.Name).Contains(Path.GetFileNameWithoutExtension(imageThumb.FileName));
                                     imageThumb.IsSelectedVersionVisible = presentOnServerDb;
 
                                 }

@@ -553,12 +553,11 @@ namespace SegmenterZoom.ViewModel
                 SaveData();
             }
             string imagesFolder = Settings.Default.ImagesFolder;
-            dataLoader = new DataLoaderLocal(ConfigurationManager.AppSettings["WildCard"]);
-            dataLoader.LoadImagesList(imagesFolder);
-
             IOLFeatureToggle toggle = new IOLFeatureToggle();
             if (!toggle.FeatureEnabled)
             {
+                dataLoader = new DataLoaderLocal(ConfigurationManager.AppSettings["WildCard"]);
+                dataLoader.LoadImagesList(imagesFolder);
                 DeserializeShapes();
             }
 
@@ -2828,22 +2827,30 @@ namespace SegmenterZoom.ViewModel
             loadVM.LoadingVisibility = Visibility.Visible;
             IsSynchronizeDone = false;
             loadVM.LoadingMessage = "Synchronizing the data collection, please wait...";
-            if (dataLoader is DataLoaderIol dataLoaderIol)
+            try
             {
-                IProject currentProject = dataLoaderIol.GetCurrentProject();
-                if (currentProject != null)
+                if (dataLoader is DataLoaderIol dataLoaderIol)
                 {
-                    var browser = new ProjectBrowser();
-                    await Task.Run(() => browser.SynchronizeProject(currentProject.Path, loadVM));
-                    Messenger.Default.Send(new ProjectReadyEvent()
+                    IProject currentProject = dataLoaderIol.GetCurrentProject();
+                    if (currentProject != null)
                     {
-                        ProjectPath = currentProject.Path,
-                        SelectedSeries = currentProject.CurrentSeries.Name
-                    });
+                        var browser = new ProjectBrowser();
+                        await Task.Run(() => browser.SynchronizeProject(currentProject.Path, loadVM));
+                        Messenger.Default.Send(new ProjectReadyEvent()
+                        {
+                            ProjectPath = currentProject.Path,
+                            SelectedSeries = currentProject.CurrentSeries.Name
+                        });
+                    }
                 }
+                loadVM.LoadingMessage = "Synchronization done";
+            }
+            catch (Exception e)
+            {
+                loadVM.LoadingMessage = "";
+                Messenger.Default.Send(new NotificationEvent(AlertLevel.Error, e.Message));
             }
             IsSynchronizeDone = true;
-            loadVM.LoadingMessage = "Synchronization done";
             await Task.Delay(TimeSpan.FromSeconds(2)).ContinueWith(t =>
                 {
                     loadVM.LoadingMessage = "";

@@ -29,7 +29,7 @@ namespace SegmenterZoom.ViewModel
 		private string pendingDeviceName = string.Empty;
         private int previousDeviceListHeight;
 
-        private IDevice selectedDevice = new Models.Device();
+        private IDevice selectedDevice;
         private Models.Device pendingDevice = new Models.Device();
         private int pendingDeviceEditHeight;
         private Visibility pendingDeviceEditVisibility = Visibility.Hidden;
@@ -148,14 +148,23 @@ namespace SegmenterZoom.ViewModel
             {
                 DeviceList.Remove(device);
                 SelectedDevice = DeviceList[0];
+
+                // remove the device from the database and file
+                try
+                {
+                    new WebService(Properties.Settings.Default.TrainServerName, Properties.Settings.Default.TrainServerPort, null).DeleteDevice(device.Name);
+                }
+                catch (Exception ex)
+                {
+                    Messenger.Default.Send(new NotificationEvent(AlertLevel.Error, ex.Message));
+                }
+                Properties.Settings.Default.DeviceConfig = JsonConvert.SerializeObject(DeviceList, Formatting.Indented);
+                Properties.Settings.Default.Save();
             }
         }
 
         private void ApplyPendingDevice()
         {
-	        DeviceListPopUpIsOpen = false;
-			PendingDeviceEditVisibility = Visibility.Hidden;
-
 			// Check segment names and colors and set weights
             if (!ApplySegmentChanges())
                 return;
@@ -200,6 +209,8 @@ namespace SegmenterZoom.ViewModel
             addingNewDevice = false;
 
             // back to device window
+	        DeviceListPopUpIsOpen = false;
+			PendingDeviceEditVisibility = Visibility.Hidden;
             PendingDeviceEditHeight = previousDeviceListHeight;
 
             // save the pending device configuration to the database and file
@@ -464,7 +475,7 @@ namespace SegmenterZoom.ViewModel
 			try
 			{
                 // find the device based on its name
-                var device = DeviceList.Single(d => d.Name == deviceNameToSave && !d.IsReadOnly);
+                var device = DeviceList.SingleOrDefault(d => d.Name == deviceNameToSave && !d.IsReadOnly);
 
                 if (device != null)
                 {
