@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -55,14 +56,8 @@ namespace A2DLabeler.Tests
         [Fact]
         public void AnEditedDeviceKeepsItsSegmentWeightsOnTheServerAndAnEditWithAnInvalidColourKeepsTheDevice()
         {
-            var server = WebServiceTests.StartServer();
-            var settings = SegmenterZoom.Properties.Settings.Default;
-            string serverName = settings.TrainServerName, deviceConfig = settings.DeviceConfig;
-            uint serverPort = settings.TrainServerPort;
-            try
+            WithTrainingServer(server =>
             {
-                settings.TrainServerName = "http://127.0.0.1";
-                settings.TrainServerPort = (uint)server.Port;
                 var config = new ConfigViewModel();
                 config.AddNewDeviceCommand.Execute(null);
                 config.PendingDevice.Name = "Chip";
@@ -75,7 +70,7 @@ namespace A2DLabeler.Tests
                 config.EditItemCommand.Execute("Chip");
                 config.ApplyPendingDeviceCommand.Execute(null);
 
-                var stored = new WebService(settings.TrainServerName, server.Port).GetDeviceConfiguration().Single(d => d.DeviceName == "Chip");
+                var stored = new WebService("http://127.0.0.1", server.Port).GetDeviceConfiguration().Single(d => d.DeviceName == "Chip");
                 Assert.Equal(new[] { 1f, 2f, 3f }, stored.ClassWeights);
 
                 config.EditItemCommand.Execute("Chip");
@@ -84,31 +79,17 @@ namespace A2DLabeler.Tests
 
                 Assert.Contains(config.DeviceList, d => d.Name == "Chip");
                 Assert.Equal(Visibility.Visible, config.PendingDeviceEditVisibility);
-            }
-            finally
-            {
-                server.Stop();
-                settings.TrainServerName = serverName;
-                settings.TrainServerPort = serverPort;
-                settings.DeviceConfig = deviceConfig;
-                settings.Save();
-            }
+            });
         }
 
         [Fact]
         public void TheFirstServerDeviceIsSelectedWhenNoneIsStored_AReadOnlyDeviceIsEditedWithoutError_AndADeletedDeviceStaysDeleted()
         {
-            var server = WebServiceTests.StartServer();
-            var settings = SegmenterZoom.Properties.Settings.Default;
-            string serverName = settings.TrainServerName, deviceConfig = settings.DeviceConfig;
-            uint serverPort = settings.TrainServerPort;
             var errors = new List<string>();
             Messenger.Default.Register<NotificationEvent>(errors, e => { if (e.NotificationType == AlertLevel.Error) errors.Add(e.NotificationMessage); });
-            try
+            WithTrainingServer(server =>
             {
-                settings.TrainServerName = "http://127.0.0.1";
-                settings.TrainServerPort = (uint)server.Port;
-                var webService = new WebService(settings.TrainServerName, server.Port);
+                var webService = new WebService("http://127.0.0.1", server.Port);
                 webService.CreateDevice(new DeviceConfiguration
                 {
                     DeviceName = "Lamella", Preconfigured = true, ClassNames = new List<string> { "Background", "Edge" }, ClassColors = new List<string> { "Transparent", "#00ff00" },
@@ -129,6 +110,21 @@ namespace A2DLabeler.Tests
 
                 Assert.Equal(new[] { "Lamella" }, webService.GetDeviceConfiguration().Select(d => d.DeviceName));
                 Assert.Equal(new[] { "Lamella" }, new ConfigViewModel().DeviceList.Select(d => d.Name));
+            });
+        }
+
+        /// <summary>Runs a test with the settings' training server pointed at the ML server stand-in, then restores them.</summary>
+        private static void WithTrainingServer(Action<MlServer.Server> test)
+        {
+            var server = WebServiceTests.StartServer();
+            var settings = SegmenterZoom.Properties.Settings.Default;
+            string serverName = settings.TrainServerName, deviceConfig = settings.DeviceConfig;
+            uint serverPort = settings.TrainServerPort;
+            try
+            {
+                settings.TrainServerName = "http://127.0.0.1";
+                settings.TrainServerPort = (uint)server.Port;
+                test(server);
             }
             finally
             {
