@@ -489,7 +489,7 @@ namespace SegmenterZoom.ViewModel
             SelectImage(newIndex + 1);
         }
 
-        void SaveAnnotationsRequestedEvent(SaveAnnotationsRequestedEvent saveAnnotationsRequestedEvent)
+        void ReceiveSaveAnnotationsRequestedEvent(SaveAnnotationsRequestedEvent saveAnnotationsRequestedEvent)
         {
             if (saveAnnotationsRequestedEvent.SaveAnnotationsRequested)
             {
@@ -630,7 +630,7 @@ namespace SegmenterZoom.ViewModel
             Messenger.Default.Register<Visibility>(this, (pendingDeviceEdit) => { ReceiveAPendingDeviceEditVisibility(pendingDeviceEdit); });
             Messenger.Default.Register<MessageBool>(this, (msg) => { ReceiveAMessageBool(msg); });
             Messenger.Default.Register<ImageThumbSelectedEvent>(this, ReceiveImageThumbSelectedEvent);
-            Messenger.Default.Register<SaveAnnotationsRequestedEvent>(this, (msg) => { SaveAnnotationsRequestedEvent(msg); });
+            Messenger.Default.Register<SaveAnnotationsRequestedEvent>(this, (msg) => { ReceiveSaveAnnotationsRequestedEvent(msg); });
             Messenger.Default.Register<ProjectReadyEvent>(this, (msg) => { ReceiveProjectReadyEvent(msg); });
             Messenger.Default.Register<ProjectCreatedEvent>(this, (msg) => { ReceiveProjectCreatedEvent(msg); });
             Messenger.Default.Register<AddedOrRemovedFilesInFolderEvent>(this, ReceiveAddedOrRemovedFilesInFolderEvent);
@@ -1646,7 +1646,7 @@ namespace SegmenterZoom.ViewModel
             {
                 if (absoluteMouseLocation.IsPointInsideEllipse(ellipse, 0))
                 {
-                    selectedShape = shape as UIElement;
+                    selectedShape = shape;
                     Mouse.Capture(selectedShape);
                     selectedPointIndex = GetSelectedPoint(absoluteMouseLocation);
                     moveBehavior = MoveBehavior.MovingControlPoint;
@@ -1677,7 +1677,7 @@ namespace SegmenterZoom.ViewModel
             Polygon shape = null;
             if (selectedShape is Ellipse)
             {
-                shape = ((EllipseShapeTag)((Ellipse)selectedShape).GetValue(FrameworkElement.TagProperty)).Parent as Polygon;
+                shape = ((EllipseShapeTag)selectedShape.GetValue(FrameworkElement.TagProperty)).Parent as Polygon;
             }
             else if (selectedShape is Polygon)
             {
@@ -1733,11 +1733,11 @@ namespace SegmenterZoom.ViewModel
                 }
             }
 
-            double angleInRadians = 0.01745329251994329;
+            double radiansPerDegree = 0.01745329251994329;
             double radius = radiusInPixels / 2;
             for (int angle = 0; angle <= 360; angle += 6)
             {
-                double angleRad = angleInRadians * angle;
+                double angleRad = radiansPerDegree * angle;
                 double x = centerX + radius * Math.Cos(angleRad);
                 double y = centerY + radius * Math.Sin(angleRad);
                 startingPointCircle.Points.Add(new Point(x, y));
@@ -1824,11 +1824,11 @@ namespace SegmenterZoom.ViewModel
                     break;
             }
 
-            double angleInRadians = 0.01745329251994329;
+            double radiansPerDegree = 0.01745329251994329;
             double radius = width / 2;
             for (int angle = 0; angle <= 360; angle += 6)
             {
-                double angleRad = angleInRadians * angle;
+                double angleRad = radiansPerDegree * angle;
                 double pX = center_x + radius * Math.Cos(angleRad);
                 double pY = center_y + radius * Math.Sin(angleRad);
                 polygon.Points.Add(new Point(pX, pY));
@@ -1853,7 +1853,7 @@ namespace SegmenterZoom.ViewModel
             polygon.SetValue(FrameworkElement.TagProperty, shapeTag);
         }
 
-        uint SetLabelByShapeType()
+        uint GetSelectedSegmentLabel()
         {
             var toggle = new IOLFeatureToggle();
             if (toggle.FeatureEnabled)
@@ -1940,8 +1940,7 @@ namespace SegmenterZoom.ViewModel
 
         Brush GetFillBrush(ShapeHelper.ShapeTypes selectedItem, int layer)
         {
-            Brush strokeBrush = GetStrokeBrush(selectedItem, layer);
-            Brush result = strokeBrush.Clone();
+            Brush result;
 
             switch (selectedItem)
             {
@@ -2021,11 +2020,9 @@ namespace SegmenterZoom.ViewModel
         {
             int layer = (int)tag.Label - 1;
             Brush strokeBrush = GetStrokeBrush(GetShapeType(layer), layer);
-            Brush fillBrush = GetFillBrush(GetShapeType(layer), layer);
             Ellipse ellipse = new Ellipse();
             ellipse.Stroke = strokeBrush;
-            fillBrush = Brushes.White;
-            ellipse.Fill = fillBrush;
+            ellipse.Fill = Brushes.White;
 
             ellipse.StrokeThickness = brushStrokeThickness / 3;
             ellipse.VerticalAlignment = VerticalAlignment.Center;
@@ -2123,7 +2120,7 @@ namespace SegmenterZoom.ViewModel
                 MoveX = 0,
                 MoveY = 0,
                 Type = selectedItem,
-                Label = selectedItem == ShapeHelper.ShapeTypes.PolygonHole ? 0 : SetLabelByShapeType()
+                Label = selectedItem == ShapeHelper.ShapeTypes.PolygonHole ? 0 : GetSelectedSegmentLabel()
             };
 
             polygonPath.SetValue(FrameworkElement.TagProperty, tag);
@@ -2263,9 +2260,8 @@ namespace SegmenterZoom.ViewModel
         {
             Ellipse ellipse = selectedControlPoints[(int)selectedPointIndex];
             EllipseShapeTag tag = (EllipseShapeTag)ellipse.GetValue(FrameworkElement.TagProperty);
-            Point newPosition = new Point(absoluteMouseLocation.X, absoluteMouseLocation.Y);
-            Canvas.SetLeft(ellipse, newPosition.X - ellipse.Width / 2);
-            Canvas.SetTop(ellipse, newPosition.Y - ellipse.Height / 2);
+            Canvas.SetLeft(ellipse, absoluteMouseLocation.X - ellipse.Width / 2);
+            Canvas.SetTop(ellipse, absoluteMouseLocation.Y - ellipse.Height / 2);
             MoveSelectedPoint(absoluteMouseLocation, tag.Parent);
         }
 
@@ -2347,7 +2343,6 @@ namespace SegmenterZoom.ViewModel
 
         void SetShapeOpacity(UIElement shape, double opacity)
         {
-            ShapeTag tag = (ShapeTag) shape.GetValue(FrameworkElement.TagProperty);
             shape.Opacity = opacity;
         }
         #endregion
@@ -2436,26 +2431,26 @@ namespace SegmenterZoom.ViewModel
                     break;
                 case Key.PageDown:
                 {
-                        int selectedDeviceSegment = DeviceSegmentList.IndexOf(SelectedDeviceSegment);
-                        selectedDeviceSegment++;
-                        if (selectedDeviceSegment > (selectedDevice.DeviceSegments.Count - 1))
+                        int segmentIndex = DeviceSegmentList.IndexOf(SelectedDeviceSegment);
+                        segmentIndex++;
+                        if (segmentIndex > (selectedDevice.DeviceSegments.Count - 1))
                         {
-                            selectedDeviceSegment = 0;
+                            segmentIndex = 0;
                         }
 
-                        SelectedDeviceSegment = DeviceSegmentList[selectedDeviceSegment];
+                        SelectedDeviceSegment = DeviceSegmentList[segmentIndex];
                     }
                     break;
                 case Key.PageUp:
                     {
-                        int selectedDeviceSegment = DeviceSegmentList.IndexOf(SelectedDeviceSegment);
-                        selectedDeviceSegment--;
-                        if (selectedDeviceSegment < 0)
+                        int segmentIndex = DeviceSegmentList.IndexOf(SelectedDeviceSegment);
+                        segmentIndex--;
+                        if (segmentIndex < 0)
                         {
-                            selectedDeviceSegment = (selectedDevice.DeviceSegments.Count - 1);
+                            segmentIndex = (selectedDevice.DeviceSegments.Count - 1);
                         }
 
-                        SelectedDeviceSegment = DeviceSegmentList[selectedDeviceSegment];
+                        SelectedDeviceSegment = DeviceSegmentList[segmentIndex];
                     }
                     break;
                 case Key.Delete:
@@ -2505,7 +2500,7 @@ namespace SegmenterZoom.ViewModel
         {
             if (Canvas != null && Canvas.Children.Count > 0)
             {
-                SegmenterZoom.Component.ImageViewerUserControl image = Canvas.Children[0] as ImageViewerUserControl;
+                ImageViewerUserControl image = Canvas.Children[0] as ImageViewerUserControl;
                 Utilities.Zoom.ZoomAndPanToFit(Canvas, image);
             }
         }
@@ -2514,11 +2509,10 @@ namespace SegmenterZoom.ViewModel
         {
             ScaleTransform scale = Utilities.Zoom.GetScaleTransform(child);
             TranslateTransform translate = Utilities.Zoom.GetTranslateTransform(child);
-            var absoluteMouseLocation = new Point(mouseLocation.X, mouseLocation.Y);
             double invertScaleX = 1.0 / scale.ScaleX,
                    invertScaleY = 1.0 / scale.ScaleY;
-            int imageX = (int)(absoluteMouseLocation.X * invertScaleX - translate.X * invertScaleX);
-            int imageY = (int)(absoluteMouseLocation.Y * invertScaleY - translate.Y * invertScaleY);
+            int imageX = (int)(mouseLocation.X * invertScaleX - translate.X * invertScaleX);
+            int imageY = (int)(mouseLocation.Y * invertScaleY - translate.Y * invertScaleY);
 
             return new Point(imageX, imageY);
         }
