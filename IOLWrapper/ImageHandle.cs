@@ -14,8 +14,8 @@ namespace IOLWrapper
 			Image* instance = this.m_Instance;
 			if (instance != null)
 			{
-				Module1.gb(instance);
-				Module1.delete((void*)instance, 120UL);
+				Module1.DestroyImage(instance);
+				Module1.delete(instance, 120UL);
 				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
@@ -26,16 +26,16 @@ namespace IOLWrapper
 			Image* instance = this.m_Instance;
 			if (instance != null)
 			{
-				Module1.gb(instance);
-				Module1.delete((void*)instance, 120UL);
+				Module1.DestroyImage(instance);
+				Module1.delete(instance, 120UL);
 			}
 			GC.KeepAlive(this);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.ReleaseInstance();
 			}

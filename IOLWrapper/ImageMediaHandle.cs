@@ -5,20 +5,20 @@ using iol;
 
 namespace IOLWrapper
 {
-	public partial class ImageMediaHandle : IDisposable
+	public class ImageMediaHandle : IDisposable
 	{
 		private unsafe ImageMedia* m_Instance;
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				this.nu();
+				this.ReleaseInstance();
 			}
 			else
 			{
-				this.nv();
+				this.FinalizeInstance();
 			}
 		}
 
@@ -40,21 +40,21 @@ namespace IOLWrapper
 			return result;
 		}
 
-		private unsafe void nu()
+		private unsafe void ReleaseInstance()
 		{
 			ImageMedia* instance = this.m_Instance;
 			if (instance != null)
 			{
 				Module1.DestroyImageMedia(instance);
-				Module1.delete((void*)instance, 8UL);
+				Module1.delete(instance, 8UL);
 				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}
 
-		private void nv()
+		private void FinalizeInstance()
 		{
-			this.nu();
+			this.ReleaseInstance();
 		}
 
 		public unsafe ImageMediaHandle(ImageMedia* instance)

@@ -14,7 +14,7 @@ namespace IOLWrapper
 			if (instance != null)
 			{
 				Module1.ResetImageId(instance);
-				Module1.delete((void*)instance, 8UL);
+				Module1.delete(instance, 8UL);
 			}
 			GC.KeepAlive(this);
 		}
@@ -25,15 +25,15 @@ namespace IOLWrapper
 			if (instance != null)
 			{
 				Module1.ResetImageId(instance);
-				Module1.delete((void*)instance, 8UL);
+				Module1.delete(instance, 8UL);
 			}
 			GC.KeepAlive(this);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.ReleaseInstance();
 			}

@@ -5,20 +5,20 @@ using iol;
 
 namespace IOLWrapper
 {
-	public partial class LabelHandle : IDisposable
+	public class LabelHandle : IDisposable
 	{
 		private unsafe Label* m_Instance;
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				this.nw();
+				this.ReleaseInstance();
 			}
 			else
 			{
-				this.nx();
+				this.FinalizeInstance();
 			}
 		}
 
@@ -40,21 +40,21 @@ namespace IOLWrapper
 			return result;
 		}
 
-		private unsafe void nw()
+		private unsafe void ReleaseInstance()
 		{
 			Label* instance = this.m_Instance;
 			if (instance != null)
 			{
 				Module1.DestroyLabel(instance);
-				Module1.delete((void*)instance, 8UL);
+				Module1.delete(instance, 8UL);
 				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}
 
-		private void nx()
+		private void FinalizeInstance()
 		{
-			this.nw();
+			this.ReleaseInstance();
 		}
 
 		public unsafe LabelHandle(Label* instance)

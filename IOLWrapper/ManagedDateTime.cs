@@ -5,7 +5,7 @@ using iol;
 
 namespace IOLWrapper
 {
-	public partial class ManagedDateTime : NativeDateTimeHandle
+	public class ManagedDateTime : NativeDateTimeHandle
 	{
 		public unsafe ManagedDateTime(iol.DateTime* iolDateTime) : base(iolDateTime)
 		{

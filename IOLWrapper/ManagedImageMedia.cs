@@ -140,7 +140,7 @@ namespace IOLWrapper
 		{
 			PrimType* t = Module1.GetImageMediaPrimType(this.GetInstance());
 			PrimitiveType result = (PrimitiveType)(*(long*)t);
-			Module1.delete((void*)t, 8UL);
+			Module1.delete(t, 8UL);
 			GC.KeepAlive(this);
 			return result;
 		}

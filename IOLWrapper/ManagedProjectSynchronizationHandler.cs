@@ -3,7 +3,7 @@ using System;
 
 namespace IOLWrapper
 {
-	public partial class ManagedProjectSynchronizationHandler : ProjectSynchronizationHandle
+	public class ManagedProjectSynchronizationHandler : ProjectSynchronizationHandle
 	{
 		private IProgressSynchronization synchro_;
 

@@ -4,7 +4,7 @@ using iol;
 
 namespace IOLWrapper
 {
-	public partial class ManagedResponse : ResponseHandle
+	public class ManagedResponse : ResponseHandle
 	{
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool isSuccessful()

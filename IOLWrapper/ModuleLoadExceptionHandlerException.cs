@@ -25,9 +25,7 @@ namespace ModuleLoading
 
 		protected ModuleLoadExceptionHandlerException(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
-			string s = "NestedException";
-			Type type = typeof(Exception);
-			this.NestedException = (Exception)info.GetValue(s, type);
+			this.NestedException = (Exception)info.GetValue("NestedException", typeof(Exception));
 		}
 
 		public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException)
@@ -37,26 +35,16 @@ namespace ModuleLoading
 
 		public override string ToString()
 		{
-			string text = (this.InnerException != null) ? this.InnerException.ToString() : string.Empty;
-			string text2 = (this.NestedException != null) ? this.NestedException.ToString() : string.Empty;
-			object[] args = new object[]
-			{
-				base.GetType(),
-				(this.Message != null) ? this.Message : string.Empty,
-				(text != null) ? text : string.Empty,
-				(text2 != null) ? text2 : string.Empty
-			};
-			return string.Format("\n{0}: {1}\n--- Start of primary exception ---\n{2}\n--- End of primary exception ---\n\n--- Start of nested exception ---\n{3}\n--- End of nested exception ---\n", args);
+			string primaryException = (this.InnerException != null) ? this.InnerException.ToString() : string.Empty;
+			string nestedException = (this.NestedException != null) ? this.NestedException.ToString() : string.Empty;
+			return string.Format(formatString, base.GetType(), (this.Message != null) ? this.Message : string.Empty, primaryException, nestedException);
 		}
 
 		[SecurityCritical]
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
-			string name = "NestedException";
-			Exception exception = this.NestedException;
-			Type type = typeof(Exception);
-			info.AddValue(name, exception, type);
+			info.AddValue("NestedException", this.NestedException, typeof(Exception));
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace ModuleLoading
 		[SecuritySafeCritical]
 		internal void AddHandler(EventHandler handler)
 		{
-			bool flag = false;
+			bool lockTaken = false;
 			try
 			{
 				RuntimeHelpers.PrepareConstrainedRegions();
@@ -25,14 +25,14 @@ namespace ModuleLoading
 				}
 				finally
 				{
-					System.Threading.Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+					System.Threading.Monitor.Enter(ModuleUninitializer.@lock, ref lockTaken);
 					RuntimeHelpers.PrepareDelegate(handler);
 					this.Push(handler);
 				}
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					System.Threading.Monitor.Exit(ModuleUninitializer.@lock);
 				}
@@ -57,7 +57,7 @@ namespace ModuleLoading
 		[PrePrepareMethod]
 		private void SingletonDomainUnload(object source, EventArgs arguments)
 		{
-			bool flag = false;
+			bool lockTaken = false;
 			try
 			{
 				RuntimeHelpers.PrepareConstrainedRegions();
@@ -66,7 +66,7 @@ namespace ModuleLoading
 				}
 				finally
 				{
-					System.Threading.Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+					System.Threading.Monitor.Enter(ModuleUninitializer.@lock, ref lockTaken);
 					IEnumerator enumerator = this.GetEnumerator();
 					try
 					{
@@ -87,7 +87,7 @@ namespace ModuleLoading
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					System.Threading.Monitor.Exit(ModuleUninitializer.@lock);
 				}

@@ -14,7 +14,7 @@ namespace IOLWrapper
 			NativeProjectHandle* instance = this.m_Instance;
 			if (instance != null)
 			{
-				Module1.fu(instance, 1U);
+				Module1.DestroyProjectHandle(instance, 1U);
 				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
@@ -25,15 +25,15 @@ namespace IOLWrapper
 			NativeProjectHandle* instance = this.m_Instance;
 			if (instance != null)
 			{
-				Module1.fu(instance, 1U);
+				Module1.DestroyProjectHandle(instance, 1U);
 			}
 			GC.KeepAlive(this);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.ReleaseInstance();
 			}

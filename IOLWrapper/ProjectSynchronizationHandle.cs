@@ -14,7 +14,7 @@ namespace IOLWrapper
 			NativeSynchronizationHandle* instance = this.m_Instance;
 			if (instance != null)
 			{
-				Module1.ft(instance, 1U);
+				Module1.DestroySynchronizationHandle(instance, 1U);
 				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
@@ -25,7 +25,7 @@ namespace IOLWrapper
 			NativeSynchronizationHandle* instance = this.m_Instance;
 			if (instance != null)
 			{
-				Module1.ft(instance, 1U);
+				Module1.DestroySynchronizationHandle(instance, 1U);
 			}
 			GC.KeepAlive(this);
 		}
@@ -38,9 +38,9 @@ namespace IOLWrapper
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.ReleaseInstance();
 			}

@@ -5,7 +5,7 @@ using iol;
 
 namespace IOLWrapper
 {
-	public partial class ResponseHandle : IDisposable
+	public class ResponseHandle : IDisposable
 	{
 		private unsafe Response* m_Instance;
 
@@ -17,15 +17,15 @@ namespace IOLWrapper
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				this.oa();
+				this.ReleaseInstance();
 			}
 			else
 			{
-				this.ob();
+				this.FinalizeInstance();
 			}
 		}
 
@@ -40,21 +40,21 @@ namespace IOLWrapper
 			GC.SuppressFinalize(this);
 		}
 
-		private unsafe void oa()
+		private unsafe void ReleaseInstance()
 		{
 			Response* instance = this.m_Instance;
 			if (instance != null)
 			{
 				Module1.DestroyResponse(instance);
-				Module1.delete((void*)instance, 16UL);
+				Module1.delete(instance, 16UL);
 				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}
 
-		private void ob()
+		private void FinalizeInstance()
 		{
-			this.oa();
+			this.ReleaseInstance();
 		}
 
 		public unsafe ResponseHandle(Response* instance)

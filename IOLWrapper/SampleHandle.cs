@@ -5,20 +5,20 @@ using iol;
 
 namespace IOLWrapper
 {
-	public partial class SampleHandle : IDisposable
+	public class SampleHandle : IDisposable
 	{
 		private unsafe Sample* m_Instance;
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				this.oc();
+				this.ReleaseInstance();
 			}
 			else
 			{
-				this.od();
+				this.FinalizeInstance();
 			}
 		}
 
@@ -45,21 +45,21 @@ namespace IOLWrapper
 			return result;
 		}
 
-		private unsafe void oc()
+		private unsafe void ReleaseInstance()
 		{
 			Sample* instance = this.m_Instance;
 			if (instance != null)
 			{
 				Module1.DestroySample(instance);
-				Module1.delete((void*)instance, 8UL);
+				Module1.delete(instance, 8UL);
 				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
 		}
 
-		private void od()
+		private void FinalizeInstance()
 		{
-			this.oc();
+			this.ReleaseInstance();
 		}
 	}
 }

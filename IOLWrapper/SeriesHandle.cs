@@ -19,8 +19,8 @@ namespace IOLWrapper
 			Series* instance = this.m_Instance;
 			if (instance != null)
 			{
-				Module1.fy(instance);
-				Module1.delete((void*)instance, 208UL);
+				Module1.DestroySeries(instance);
+				Module1.delete(instance, 208UL);
 				this.m_Instance = null;
 			}
 			GC.KeepAlive(this);
@@ -31,16 +31,16 @@ namespace IOLWrapper
 			Series* instance = this.m_Instance;
 			if (instance != null)
 			{
-				Module1.fy(instance);
-				Module1.delete((void*)instance, 208UL);
+				Module1.DestroySeries(instance);
+				Module1.delete(instance, 208UL);
 			}
 			GC.KeepAlive(this);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.ReleaseInstance();
 			}

@@ -43,16 +43,16 @@ internal static unsafe class Module1
 		}
 	}
 
-	public static void qv(std.CppBlock24* target, std.CppBlock24* source) => *target = *source;
+	public static void AssignCppBlock24(std.CppBlock24* target, std.CppBlock24* source) => *target = *source;
 
-	public static void gj(std.CppBlock24* block) => *block = default;
+	public static void DestroyCppBlock24(std.CppBlock24* block) => *block = default;
 
 	#endregion
 
 	#region destructors
 
-	public static void gb(Image* image) => Release(ref image->record);
-	public static void fy(Series* series) => Release(ref series->record);
+	public static void DestroyImage(Image* image) => Release(ref image->record);
+	public static void DestroySeries(Series* series) => Release(ref series->record);
 	public static void DestroyImageMedia(ImageMedia* media) => Release(ref media->record);
 	public static void DestroyLabel(Label* label) => Release(ref label->record);
 	public static void DestroySample(Sample* sample) => Release(ref sample->record);
@@ -63,7 +63,7 @@ internal static unsafe class Module1
 	public static void ResetSampleId(SampleUUID* id) => Release(ref id->value);
 	public static void ResetSeriesId(SeriesUUID* id) => Release(ref id->value);
 
-	public static void fu(std.NativeProjectHandle* handle, uint flags)
+	public static void DestroyProjectHandle(std.NativeProjectHandle* handle, uint flags)
 	{
 		if (handle->pointer != null)
 		{
@@ -72,11 +72,11 @@ internal static unsafe class Module1
 		}
 		if ((flags & 1U) != 0)
 		{
-			delete(handle, 8UL);
+			delete(handle, (ulong)sizeof(std.NativeProjectHandle));
 		}
 	}
 
-	public static void ft(std.NativeSynchronizationHandle* handle, uint flags)
+	public static void DestroySynchronizationHandle(std.NativeSynchronizationHandle* handle, uint flags)
 	{
 		if (handle->pointer != null)
 		{
@@ -85,7 +85,7 @@ internal static unsafe class Module1
 		}
 		if ((flags & 1U) != 0)
 		{
-			delete(handle, 8UL);
+			delete(handle, (ulong)sizeof(std.NativeSynchronizationHandle));
 		}
 	}
 

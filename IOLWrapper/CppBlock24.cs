@@ -10,18 +10,18 @@ namespace std
 		private long unnamed;
 
 		[SpecialName]
-		public unsafe static void CopyAssign(CppBlock24* A_0, CppBlock24* A_1)
+		public unsafe static void CopyAssign(CppBlock24* target, CppBlock24* source)
 		{
-			if (A_0 != (CppBlock24*)null)
+			if (target != null)
 			{
-				Module1.qv(A_0, A_1);
+				Module1.AssignCppBlock24(target, source);
 			}
 		}
 
 		[SpecialName]
-		public unsafe static void Destroy(CppBlock24* A_0)
+		public unsafe static void Destroy(CppBlock24* block)
 		{
-			Module1.gj(A_0);
+			Module1.DestroyCppBlock24(block);
 		}
 	}
 }

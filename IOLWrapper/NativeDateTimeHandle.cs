@@ -15,13 +15,13 @@ namespace IOLWrapper
 
 		private unsafe void ReleaseInstance()
 		{
-			Module1.delete((void*)this.m_Instance, 24UL);
+			Module1.delete(this.m_Instance, 24UL);
 			GC.KeepAlive(this);
 		}
 
 		private unsafe void FinalizeInstance()
 		{
-			Module1.delete((void*)this.m_Instance, 24UL);
+			Module1.delete(this.m_Instance, 24UL);
 			GC.KeepAlive(this);
 		}
 
@@ -33,11 +33,11 @@ namespace IOLWrapper
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
-				Module1.delete((void*)this.m_Instance, 24UL);
+				Module1.delete(this.m_Instance, 24UL);
 				this.m_Instance = null;
 				GC.KeepAlive(this);
 			}
