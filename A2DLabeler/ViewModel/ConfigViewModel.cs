@@ -15,7 +15,6 @@ using SegmenterData.Interfaces;
 using SegmenterZoom.Events;
 using SegmenterZoom.FeatureToggles;
 using SegmenterZoom.Models;
-using Enum = System.Enum;
 
 namespace SegmenterZoom.ViewModel
 {
@@ -54,9 +53,9 @@ namespace SegmenterZoom.ViewModel
 	        }
 	        finally
 	        {
-				Messenger.Default.Register<SelectedDeviceNameChangedEvent>(this, folderName =>
+				Messenger.Default.Register<SelectedDeviceNameChangedEvent>(this, deviceNameChangedEvent =>
 				{
-					UpdateSelectedDevice(folderName.DeviceName);
+					UpdateSelectedDevice(deviceNameChangedEvent.DeviceName);
 				}, false);
 
 				Messenger.Default.Register<UseThisPixelSizeEvent>(this, UseThisPixelSizeEventHandler, false);
@@ -469,7 +468,7 @@ namespace SegmenterZoom.ViewModel
 
         private void SaveDeviceConfiguration(string deviceNameToSave)
         {
-			var serviceName = Properties.Settings.Default.TrainServerName;
+			var trainServerName = Properties.Settings.Default.TrainServerName;
 			var serverPort = Properties.Settings.Default.TrainServerPort;
 			
 			try
@@ -499,7 +498,7 @@ namespace SegmenterZoom.ViewModel
 
 		                keyPointColors.Add("Yellow");
 
-		                keyPointRadius.Add((float)device.KeypointDiameter);
+		                keyPointRadius.Add(device.KeypointDiameter);
 
 		                keyPointWeights.Add(device.KeypointWeights[i]);
 	                }
@@ -521,7 +520,7 @@ namespace SegmenterZoom.ViewModel
 		                PixelSize = device.PixelSize
 					};
 
-					var mlGrpcService = new WebService(serviceName, serverPort, null);
+					var mlGrpcService = new WebService(trainServerName, serverPort, null);
 
 					_ = mlGrpcService.CreateDevice(deviceConfiguration);
 				}
@@ -534,13 +533,13 @@ namespace SegmenterZoom.ViewModel
 
         private bool GetDeviceConfigurations()
         {
-	        var serviceName = Properties.Settings.Default.TrainServerName;
+	        var trainServerName = Properties.Settings.Default.TrainServerName;
 	        var deviceName = Properties.Settings.Default.DeviceName;
 	        var serverPort = Properties.Settings.Default.TrainServerPort;
 
 			try
 	        {
-		        var devices = new WebService(serviceName, serverPort, null).GetDeviceConfiguration();
+		        var devices = new WebService(trainServerName, serverPort, null).GetDeviceConfiguration();
 
 		        if (devices == null || devices.Count == 0)
 		        {
@@ -552,28 +551,28 @@ namespace SegmenterZoom.ViewModel
 
 		        foreach (var device in devices)
 		        {
-			        var m = new Models.Device
+			        var newDevice = new Models.Device
 			        {
 						Name = device.DeviceName,
 						TrainingTarget = device.TargetName,
 						SegmentNameList = new ObservableCollection<string>(device.ClassNames.Skip(1)),
 						SegmentColors = device.ClassColors.Skip(1).ToList(),
 						SegmentWeights = device.ClassWeights.Skip(1).ToList(),
-						Segments = (int)device.ClassNames.Count - 1,
-						Keypoints = (int)device.KeypointNames.Count - 1,
+						Segments = device.ClassNames.Count - 1,
+						Keypoints = device.KeypointNames.Count - 1,
 						KeypointDiameter = (int)device.KeypointRadius.Last(),
 						KeypointWeights = device.KeypointWeights.Skip(1).ToList(),
 						IsReadOnly = device.Preconfigured,
 				        PixelSize = device.PixelSize
 					};
 
-            		m.DeviceSegments = CreateDeviceSegments(m);
+            		newDevice.DeviceSegments = CreateDeviceSegments(newDevice);
 
-			        DeviceList.Add(m);
+			        DeviceList.Add(newDevice);
 
 			        if (device.DeviceName == deviceName)
 			        {
-				        SelectedDevice = m;
+				        SelectedDevice = newDevice;
 			        }
 		        }
 

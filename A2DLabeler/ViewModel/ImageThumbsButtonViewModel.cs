@@ -22,7 +22,7 @@ namespace SegmenterZoom.ViewModel
             }
             catch (Exception e)
             {
-                SetStatus(e.Message);
+                NotifyWarning(e.Message);
             }
         }
 
@@ -37,7 +37,7 @@ namespace SegmenterZoom.ViewModel
 
         private ImageSource showHideImageThumbsImage;
         public ImageSource ShowHideImageThumbsImage { get => showHideImageThumbsImage; set { showHideImageThumbsImage = value; RaisePropertyChanged(() => ShowHideImageThumbsImage); } }
-        private void SetStatus(string statusMsg)
+        private void NotifyWarning(string statusMsg)
         {
             Messenger.Default.Send(new NotificationEvent(AlertLevel.Warning, statusMsg));
         }

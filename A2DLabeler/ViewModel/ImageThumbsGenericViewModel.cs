@@ -31,7 +31,7 @@ namespace SegmenterZoom.ViewModel
 
         protected abstract void ReceiveShowImageThumbsEvent(ShowImageThumbsEvent showEvent);
         protected abstract void ReceiveImageThumbsFolderEvent(ImageThumbsFolderEvent folderEvent);
-        protected abstract void ReceiveADeviceAsync(DeviceSelectionEvent deviceEvent);
+        protected abstract void ReceiveDeviceSelectionEvent(DeviceSelectionEvent deviceEvent);
         protected abstract void ReceiveImageMainSelectedEvent(NavigationEvent imageMainSelectedEvent);
 
 
@@ -43,7 +43,7 @@ namespace SegmenterZoom.ViewModel
             {
                 Messenger.Default.Register<ShowImageThumbsEvent>(this, ReceiveShowImageThumbsEvent);
                 Messenger.Default.Register<ImageThumbsFolderEvent>(this, ReceiveImageThumbsFolderEvent);
-                Messenger.Default.Register<DeviceSelectionEvent>(this, ReceiveADeviceAsync);
+                Messenger.Default.Register<DeviceSelectionEvent>(this, ReceiveDeviceSelectionEvent);
                 Messenger.Default.Register<NavigationEvent>(this, ReceiveImageMainSelectedEvent);
                 deviceImageRawList = new List<ImageThumbItem>();
             }

@@ -52,10 +52,10 @@ namespace SegmenterZoom.ViewModel
         {
             try
             {
-                serverName = Settings.Default.ServerName.Substring("http//:".Length);
+                serverName = Settings.Default.ServerName.Substring("http://".Length);
                 Messenger.Default.Register<TrainingCompletedEvent>(this, ReceiveTrainingCompletedEvent);
                 Messenger.Default.Register<ServerNameChangedEvent>(this, ServerNameChangedEventHandler);
-                IsCleanCacheFlagFilePresent();
+                CleanCacheIfFlagFilePresent();
 
                 searchPattern = ConfigurationManager.AppSettings["WildCard"];
 
@@ -67,7 +67,7 @@ namespace SegmenterZoom.ViewModel
             }
         }
 
-        private void IsCleanCacheFlagFilePresent()
+        private void CleanCacheIfFlagFilePresent()
         {
             // Check if flag present 
             localAppDataFolder =
@@ -128,7 +128,7 @@ namespace SegmenterZoom.ViewModel
 
         private void ServerNameChangedEventHandler(ServerNameChangedEvent serverNameChangedEvent)
         {
-            serverName = serverNameChangedEvent.Name.Substring("http//:".Length);
+            serverName = serverNameChangedEvent.Name.Substring("http://".Length);
         }
 
         private void CleanCacheFolders()
@@ -238,7 +238,7 @@ namespace SegmenterZoom.ViewModel
 
             var title = Path.GetFileNameWithoutExtension(file).GetLast(12);
             var imageFile = dbFileName == "" ? newImageFilePath : dbFileName;
-            var isInDb = dbFileName == ""; ;
+            var isInDb = dbFileName == "";
 
             var toolTip = dbFileName == "" ? title + " has not yet been used in training. Included in pending training." 
                                             : title + " was used in previous training set. Included in pending training.";
@@ -259,7 +259,7 @@ namespace SegmenterZoom.ViewModel
 
         }
 
-        protected override void ReceiveADeviceAsync(DeviceSelectionEvent deviceEvent)
+        protected override void ReceiveDeviceSelectionEvent(DeviceSelectionEvent deviceEvent)
         {
             selectedDevice = deviceEvent.Device;
 
@@ -784,7 +784,7 @@ namespace SegmenterZoom.ViewModel
         private void CreateOverlay(string imageFileName, string segmentationImageFileName, string keypointImageFileName, int desiredSizeX, int desiredSizeY)
         {
             var overlaySize = new OpenCvSharp.Size(desiredSizeX, desiredSizeY);
-            Mat overlay = (Mat)Mat.Zeros(overlaySize, MatType.CV_8UC3);
+            Mat overlay = Mat.Zeros(overlaySize, MatType.CV_8UC3);
             var zeroMat = (Mat)Mat.Zeros(overlaySize, MatType.CV_8UC1);
 
 

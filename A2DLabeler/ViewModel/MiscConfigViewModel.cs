@@ -142,11 +142,11 @@ namespace SegmenterZoom.ViewModel
             string configFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
             string appConfigFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
 
-            int X = (int) Application.Current.MainWindow.Left;
-            int Y = (int) Application.Current.MainWindow.Top;
+            int windowLeft = (int) Application.Current.MainWindow.Left;
+            int windowTop = (int) Application.Current.MainWindow.Top;
             MiscConfigPopUpIsOpen = false;
-            StartNotePad(configFile, X + 150, Y + 120, 600, 700);
-            StartNotePad(appConfigFile, X + 750, Y + 120, 600, 700);
+            StartNotePad(configFile, windowLeft + 150, windowTop + 120, 600, 700);
+            StartNotePad(appConfigFile, windowLeft + 750, windowTop + 120, 600, 700);
             Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Please restart the application after changing the configuration file."));
         }
 
@@ -163,7 +163,6 @@ namespace SegmenterZoom.ViewModel
             };
             process.Start();
             Thread.Sleep(500);
-            IntPtr handle = process.MainWindowHandle;
             MoveWindow(process.MainWindowHandle, x, y, width, height, true);
         }
 

@@ -37,11 +37,11 @@ namespace SegmenterZoom.ViewModel
 
         private string RemoveUnsupportedCharacters(string name)
         {
-            var str = new string(Path.GetInvalidPathChars()) + new string(Path.GetInvalidFileNameChars());
+            var invalidCharacters = new string(Path.GetInvalidPathChars()) + new string(Path.GetInvalidFileNameChars());
 
-            for (var index = 0; index < str.Length; index++)
+            for (var index = 0; index < invalidCharacters.Length; index++)
             {
-                var c = str[index];
+                var c = invalidCharacters[index];
                 name = name.Replace(c.ToString(), string.Empty);
             }
 

@@ -39,7 +39,7 @@ namespace SegmenterZoom.ViewModel
             InitializeImageThumbCollection();
         }
 
-        private async void LoadThumbnails(ThumbnailLoadEvent obj)
+        private async void LoadThumbnails(ThumbnailLoadEvent thumbnailLoadEvent)
         {
             if (dataLoader == null)
             {
@@ -53,8 +53,8 @@ namespace SegmenterZoom.ViewModel
                     });
             try
             {
-                int startIndex = Math.Max(obj.MinIndex, 0);
-                int endIndex = Math.Min(obj.MaxIndex + 1, dataLoader.TotalImages);
+                int startIndex = Math.Max(thumbnailLoadEvent.MinIndex, 0);
+                int endIndex = Math.Min(thumbnailLoadEvent.MaxIndex + 1, dataLoader.TotalImages);
                 // remove thumbnails that are out of the viewing range to save memory
                 for (int i = 0; i < dataLoader.TotalImages; i++)
                 {
@@ -63,9 +63,9 @@ namespace SegmenterZoom.ViewModel
                     {
                         if (ImageThumbCollection[i] != null)
                         {
-                            ImageThumbItem post = new ImageThumbItem();
-                            post.IncludeVisibility = Visibility.Hidden;
-                            ImageThumbCollection[i] = post;
+                            ImageThumbItem placeholder = new ImageThumbItem();
+                            placeholder.IncludeVisibility = Visibility.Hidden;
+                            ImageThumbCollection[i] = placeholder;
                         }
                     }
                 }
@@ -197,7 +197,7 @@ namespace SegmenterZoom.ViewModel
             {
                 ImageViewerVM = imageViewerVM,
                 Index = i,
-                ToolTip = string.Format("{0}", (i + 1)),
+                ToolTip = (i + 1).ToString(),
                 Title = (i + 1).ToString(),
                 FileName = image.Name,
                 IsSelected = false,
@@ -314,9 +314,9 @@ namespace SegmenterZoom.ViewModel
                 int count = dataLoader.TotalImages;
                 while (i < count)
                 {
-                    var post = new ImageThumbItem();
-                    post.IncludeVisibility = Visibility.Hidden;
-                    ImageThumbCollection.Add(post);
+                    var placeholder = new ImageThumbItem();
+                    placeholder.IncludeVisibility = Visibility.Hidden;
+                    ImageThumbCollection.Add(placeholder);
                     i++;
                 }
             }
@@ -335,7 +335,7 @@ namespace SegmenterZoom.ViewModel
         }
 
 
-        protected override void ReceiveADeviceAsync(DeviceSelectionEvent deviceEvent)
+        protected override void ReceiveDeviceSelectionEvent(DeviceSelectionEvent deviceEvent)
         {
             selectedDevice = deviceEvent.Device;
             if (dataLoader == null ||

@@ -5,9 +5,9 @@ namespace SegmenterZoom.ViewModel
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Messaging;
     using MLWS.Models;
-    using global::SegmenterZoom.Events;
-    using global::SegmenterZoom.Utilities;
-    using global::SegmenterZoom.Properties;
+    using SegmenterZoom.Events;
+    using SegmenterZoom.Utilities;
+    using SegmenterZoom.Properties;
     using SegmentationData.DataLoaders;
     using SegmentationData.Events;
     using SegmenterData.Interfaces;
@@ -57,33 +57,33 @@ namespace SegmenterZoom.ViewModel
 
         private void ReadSettings()
         {
-            this.trainServerName = global::SegmenterZoom.Properties.Settings.Default.TrainServerName;
-            this.trainServerPort = global::SegmenterZoom.Properties.Settings.Default.TrainServerPort;
+            this.trainServerName = SegmenterZoom.Properties.Settings.Default.TrainServerName;
+            this.trainServerPort = SegmenterZoom.Properties.Settings.Default.TrainServerPort;
 
-            this.minimumTrainingConfidenceScore = global::SegmenterZoom.Properties.Settings.Default.MinimumTrainingConfidenceScore;
+            this.minimumTrainingConfidenceScore = SegmenterZoom.Properties.Settings.Default.MinimumTrainingConfidenceScore;
 
-            this.trainingParameters.MaxEpochs = global::SegmenterZoom.Properties.Settings.Default.MaxEpochs;
-            this.trainingParameters.ImageSize = new List<int> { global::SegmenterZoom.Properties.Settings.Default.ImageWidth, global::SegmenterZoom.Properties.Settings.Default.ImageHeight };
-            this.trainingParameters.DropoutKeep = global::SegmenterZoom.Properties.Settings.Default.DropoutKeep;
-            this.trainingParameters.KeypointMixPenalty = (float)global::SegmenterZoom.Properties.Settings.Default.KeypointMixPenalty;
-            this.trainingParameters.EarlyStoppingAveraging = global::SegmenterZoom.Properties.Settings.Default.EarlyStoppingAveraging;
-            this.trainingParameters.EarlyStoppingDelta = (int)global::SegmenterZoom.Properties.Settings.Default.EarlyStoppingDelta;
-            this.trainingParameters.BatchSize = global::SegmenterZoom.Properties.Settings.Default.BatchSize;
+            this.trainingParameters.MaxEpochs = SegmenterZoom.Properties.Settings.Default.MaxEpochs;
+            this.trainingParameters.ImageSize = new List<int> { SegmenterZoom.Properties.Settings.Default.ImageWidth, SegmenterZoom.Properties.Settings.Default.ImageHeight };
+            this.trainingParameters.DropoutKeep = SegmenterZoom.Properties.Settings.Default.DropoutKeep;
+            this.trainingParameters.KeypointMixPenalty = (float)SegmenterZoom.Properties.Settings.Default.KeypointMixPenalty;
+            this.trainingParameters.EarlyStoppingAveraging = SegmenterZoom.Properties.Settings.Default.EarlyStoppingAveraging;
+            this.trainingParameters.EarlyStoppingDelta = (int)SegmenterZoom.Properties.Settings.Default.EarlyStoppingDelta;
+            this.trainingParameters.BatchSize = SegmenterZoom.Properties.Settings.Default.BatchSize;
 
-            this.augmentationParameters.AugmentBrightness = global::SegmenterZoom.Properties.Settings.Default.AugmentBrightness;
-            this.augmentationParameters.AugmentContrast = global::SegmenterZoom.Properties.Settings.Default.AugmentContrast;
-            this.augmentationParameters.AugmentFlipX = global::SegmenterZoom.Properties.Settings.Default.AugmentFlipX;
-            this.augmentationParameters.AugmentFlipY = global::SegmenterZoom.Properties.Settings.Default.AugmentFlipY;
-            this.augmentationParameters.AugmentRotation = global::SegmenterZoom.Properties.Settings.Default.AugmentRotation;
-            this.augmentationParameters.TranslateX = global::SegmenterZoom.Properties.Settings.Default.AugmentTransX;
-            this.augmentationParameters.TranslateY = global::SegmenterZoom.Properties.Settings.Default.AugmentTransY;
+            this.augmentationParameters.AugmentBrightness = SegmenterZoom.Properties.Settings.Default.AugmentBrightness;
+            this.augmentationParameters.AugmentContrast = SegmenterZoom.Properties.Settings.Default.AugmentContrast;
+            this.augmentationParameters.AugmentFlipX = SegmenterZoom.Properties.Settings.Default.AugmentFlipX;
+            this.augmentationParameters.AugmentFlipY = SegmenterZoom.Properties.Settings.Default.AugmentFlipY;
+            this.augmentationParameters.AugmentRotation = SegmenterZoom.Properties.Settings.Default.AugmentRotation;
+            this.augmentationParameters.TranslateX = SegmenterZoom.Properties.Settings.Default.AugmentTransX;
+            this.augmentationParameters.TranslateY = SegmenterZoom.Properties.Settings.Default.AugmentTransY;
             this.augmentationParameters.OccludeThreshold = SegmenterZoom.Properties.Settings.Default.OccludeMaskThreshold;
-            this.augmentationParameters.SnrPossionMin = global::SegmenterZoom.Properties.Settings.Default.AugmentPoissonMin;
-            this.augmentationParameters.SnrPossionMax = global::SegmenterZoom.Properties.Settings.Default.AugmentPoissonMax;
-            this.augmentationParameters.ScaleMin = global::SegmenterZoom.Properties.Settings.Default.AugmentScaleMin;
-            this.augmentationParameters.ScaleMax = global::SegmenterZoom.Properties.Settings.Default.AugmentScaleMax;
+            this.augmentationParameters.SnrPossionMin = SegmenterZoom.Properties.Settings.Default.AugmentPoissonMin;
+            this.augmentationParameters.SnrPossionMax = SegmenterZoom.Properties.Settings.Default.AugmentPoissonMax;
+            this.augmentationParameters.ScaleMin = SegmenterZoom.Properties.Settings.Default.AugmentScaleMin;
+            this.augmentationParameters.ScaleMax = SegmenterZoom.Properties.Settings.Default.AugmentScaleMax;
 
-            this.augmentationParameters.BlurKernelSizes = global::SegmenterZoom.Properties.Settings.Default.BlurSizes.Split(',').ToList().ConvertAll(x => Convert.ToInt32(x));
+            this.augmentationParameters.BlurKernelSizes = SegmenterZoom.Properties.Settings.Default.BlurSizes.Split(',').ToList().ConvertAll(x => Convert.ToInt32(x));
         }
 
         private void ServerNameChangedEventHandler(ServerNameChangedEvent serverNameChangedEvent)
@@ -304,11 +304,6 @@ namespace SegmenterZoom.ViewModel
 
         private void StopTraining(string projectName)
         {
-            ProjectDetails projectDetails = new ProjectDetails
-            {
-                ProjectName = projectName
-            };
-
             try
             {
                 MLWS.WebService wsCall = new MLWS.WebService(trainServerName, trainServerPort, null);
@@ -405,7 +400,7 @@ namespace SegmenterZoom.ViewModel
             var imagePixelSizes = GetPixelSizes(GetSegmentedImagesToTrain(true));
             if (device.PixelSize <= 0.0)
             {
-                device.PixelSize = (float)AutoDetectPixelSize(imagePixelSizes);
+                device.PixelSize = AutoDetectPixelSize(imagePixelSizes);
                 if (device.PixelSize <= 0.0)
                 {
                     Messenger.Default.Send(new NotificationEvent(AlertLevel.Warning, $"{device.Name}'s pixel size cannot be set because no pixel size was found in the imge metadata.\nUse the BraroTec Watermarking Tool to set pixel size metadata."));
@@ -414,7 +409,7 @@ namespace SegmenterZoom.ViewModel
                 Messenger.Default.Send(new UseThisPixelSizeEvent { PixelSize = device.PixelSize });
             }
 
-            if(!ValidatePixelSize(imagePixelSizes, (float)device.PixelSize))
+            if(!ValidatePixelSize(imagePixelSizes, device.PixelSize))
                 return false;
             
 
@@ -428,11 +423,11 @@ namespace SegmenterZoom.ViewModel
                 ResizeImageHeightTo = (uint)trainingParameters.ImageSize[1],
             };
 
-            foreach (var segments in segmentedImagesToTrain)
+            foreach (var segmentedImage in segmentedImagesToTrain)
             {
-                string imageFile = segments.Item1 + segments.Item2;
-                string labelFile = segments.Item1 + "_cls.png";
-                string keypointFile = segments.Item1 + "_kpt.png";
+                string imageFile = segmentedImage.Item1 + segmentedImage.Item2;
+                string labelFile = segmentedImage.Item1 + "_cls.png";
+                string keypointFile = segmentedImage.Item1 + "_kpt.png";
 
                 trainingScope.DataSetList.Add(new MLWS.Models.TrainingDataSetItem
                 {
@@ -467,14 +462,14 @@ namespace SegmenterZoom.ViewModel
 
         public void CreateProject(string projectName, string className)
         {
-            var creator = new MLWS.Models.Training
+            var training = new MLWS.Models.Training
             {
                 ProjectName = projectName,
                 ClassName = className};
             try
             {
                 MLWS.WebService wsCall = new MLWS.WebService(trainServerName, trainServerPort, null);
-                List<string> apiResponses = wsCall.CreateProject(creator);
+                List<string> apiResponses = wsCall.CreateProject(training);
                 pendingTrainingImageCountIncludedInDataSet = apiResponses.Count;
             }
             catch (Exception exception)
@@ -678,7 +673,7 @@ namespace SegmenterZoom.ViewModel
 
             string[] jsonFiles = System.IO.Directory.GetFiles(workingDirectory, "*.json");
 
-            var numberOfImagesSegmented = (uint)0;
+            uint numberOfImagesSegmented = 0;
             foreach (string jsonFilename in jsonFiles)
             {
                 var details = new System.IO.FileInfo(jsonFilename);
