@@ -55,12 +55,12 @@ namespace MLWS
         {
             var client = InitializeTrainClient(TrainApiEnum.UploadTrainData, training, null, null, out var request);
             var data = (Data)RequestData(client, request, TrainApiEnum.UploadTrainData);
-            var retDat = new List<string>();
+            var dataNames = new List<string>();
             foreach (var d in data.UploadedData)
-                retDat.Add(d);
+                dataNames.Add(d);
             foreach (var d in data.UpdatedData)
-                retDat.Add(d);
-            return retDat;
+                dataNames.Add(d);
+            return dataNames;
         }
         ///<inheritdoc/>
         public List<string> UpdateTrainData(Training training)
@@ -202,8 +202,8 @@ namespace MLWS
                 }
                 else
                 {
-                    var data1 = GetDataFromJson(response.Content);
-                    throw new JsonException(data1.Error + " : " + data1.ErrorMessage);
+                    var errorData = GetDataFromJson(response.Content);
+                    throw new JsonException(errorData.Error + " : " + errorData.ErrorMessage);
                 }
             }
             var jsonResponse = response.Content;
@@ -247,8 +247,8 @@ namespace MLWS
                 }
                 else
                 {
-                    var data1 = GetDataFromJson(response.Content);
-                    throw new JsonException(data1.Error + " : " + data1.ErrorMessage);
+                    var errorData = GetDataFromJson(response.Content);
+                    throw new JsonException(errorData.Error + " : " + errorData.ErrorMessage);
                 }
             }
             var jsonResponse = response.Content;
@@ -265,7 +265,7 @@ namespace MLWS
         }
 
         /// <inheritdoc />
-        public Data GetImageInferenceData(string imageName, string model, float pixelSize, string genericEndpoint = "", uint anchorThreshold = 0, string direction = "", FeatureThresholds featureThresholds = null, string lamellaType = "exsolve", float? refineRange = null)
+        public Data GetImageInferenceData(string imageName, string model, float pixelSize, string genericEndpoint = "", uint anchorThreshold = 0, string direction = "", FeatureThresholds featureThresholds = null, string lamellaType = Api.Exsolve, float? refineRange = null)
         {
             RestRequest request;
             try
@@ -280,8 +280,8 @@ namespace MLWS
                     }
                     else
                     {
-                        var data1 = GetDataFromJson(response.Content);
-                        throw new JsonException(data1.Error + " : " + data1.ErrorMessage);
+                        var errorData = GetDataFromJson(response.Content);
+                        throw new JsonException(errorData.Error + " : " + errorData.ErrorMessage);
                     }
                 }
 
@@ -341,14 +341,14 @@ namespace MLWS
             Data data = null;
             switch (model)
             {
-                case "lamella-pose":
-                case "thin-window":
-                case "thin-window-line":
-                case "diamonds":
-                case "nanowires":
-                case "breadloaf":
-                case "GenericDevice":
-                case "GenericDeviceAnchors":
+                case Api.LamellaPose:
+                case Api.ThinWindow:
+                case Api.ThinWindowLine:
+                case Api.Diamonds:
+                case Api.NanoWires:
+                case Api.Breadloaf:
+                case Api.GenericDevice:
+                case Api.GenericDeviceAnchors:
                     if (!string.IsNullOrEmpty(jsonResponse))
                     {
                         data = JsonConvert.DeserializeObject<Data>(jsonResponse);
@@ -359,7 +359,7 @@ namespace MLWS
                         }
                     }
                     break;
-                case "deviceline-roi":
+                case Api.DeviceLineRoi:
                     if (!string.IsNullOrEmpty(jsonResponse))
                     {
                         data = JsonConvert.DeserializeObject<Data>(jsonResponse);
@@ -403,12 +403,12 @@ namespace MLWS
             return data;
         }
 
-        private RestClient InitializeClient(string imageName, string model, float pixelSize, out RestRequest request, string genericEndpoint = "", uint anchorThreshold = 0, string direction = "", FeatureThresholds featureThresholds = null, string lamellaType = "exsolve", float? refineRange = null)
+        private RestClient InitializeClient(string imageName, string model, float pixelSize, out RestRequest request, string genericEndpoint = "", uint anchorThreshold = 0, string direction = "", FeatureThresholds featureThresholds = null, string lamellaType = Api.Exsolve, float? refineRange = null)
         {
             ValidateImage(imageName);
             var image = new BitmapImage(new Uri(imageName, UriKind.RelativeOrAbsolute));
 
-            var dataHandler = new RestClient(ServerName + ":" + ServerPort);
+            var client = new RestClient(ServerName + ":" + ServerPort);
             string endpoint = string.Empty;
             string jsonToSend = string.Empty;
             var base64Image = ImageToBase64(image);
@@ -416,51 +416,51 @@ namespace MLWS
 
             switch (model)
             {
-                case "lamella-pose":
+                case Api.LamellaPose:
                     endpoint = ApiEnum.LamellaPose.Endpoint();
-                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, lamelaType: lamellaType, refineRange: refineRange);
+                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, lamellaType: lamellaType, refineRange: refineRange);
                     break;
-                case "thin-window":
+                case Api.ThinWindow:
                     endpoint = ApiEnum.ThinWindow.Endpoint();
                     jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image);
                     break;
-                case "thin-window-line":
+                case Api.ThinWindowLine:
                     endpoint = ApiEnum.ThinWindowLine.Endpoint();
-                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, lamelaType: lamellaType, refineRange: refineRange);
+                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, lamellaType: lamellaType, refineRange: refineRange);
                     break;
-                case "deviceline-roi":
+                case Api.DeviceLineRoi:
                     endpoint = ApiEnum.DeviceLineRoi.Endpoint();
                     jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image);
                     break;
-                case "nanowires":
+                case Api.NanoWires:
                     endpoint = ApiEnum.NanoWires.Endpoint();
-                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, "exsolve", refineRange);
+                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, Api.Exsolve, refineRange);
                     break;
-                case "diamonds":
+                case Api.Diamonds:
                     endpoint = ApiEnum.Diamonds.Endpoint();
-                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, "exsolve", refineRange);
+                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, Api.Exsolve, refineRange);
                     break;
-                case "breadloaf":
+                case Api.Breadloaf:
                     endpoint = ApiEnum.Breadloaf.Endpoint();
-                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, "exsolve", refineRange);
+                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, Api.Exsolve, refineRange);
                     break;
-                case "GenericDevice":
+                case Api.GenericDevice:
                     endpoint = ApiEnum.GenericDevice.Endpoint() + genericEndpoint;
-                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, "exsolve", refineRange);
+                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, Api.Exsolve, refineRange);
                     break;
-                case "GenericDeviceAnchors":
+                case Api.GenericDeviceAnchors:
                     endpoint = ApiEnum.GenericDeviceAnchors.Endpoint() + genericEndpoint;
-                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, "exsolve", refineRange);
+                    jsonToSend = JsonToSend(pixelSize, fileNameWithoutDirectories, base64Image, anchorThreshold, direction, featureThresholds, Api.Exsolve, refineRange);
                     break;
             }
-            request = new RestRequest(endpoint, Method.POST, DataFormat.Xml);
+            request = new RestRequest(endpoint, Method.POST);
             //the following two are needed, otherwise it will disconnect after 100 seconds
             request.AddHeader("Connection", "Keep-Alive");
             request.AddHeader("Keep-Alive", "timeout=600");
             request.AddParameter("application/json; charset=utf-8", jsonToSend, ParameterType.RequestBody);
             request.RequestFormat = DataFormat.Json;
 
-            return dataHandler;
+            return client;
         }
 
         private RestClient InitializeClientGet(ApiEnum apiMethod, out RestRequest request)
@@ -468,7 +468,7 @@ namespace MLWS
             try
             {
                 var client = new RestClient(ServerName + ":" + ServerPort);
-                request = new RestRequest(apiMethod.Endpoint(), Method.GET, DataFormat.Xml);
+                request = new RestRequest(apiMethod.Endpoint(), Method.GET);
 
                 //the following two are needed, otherwise it will disconnect after 100 seconds
                 request.AddHeader("Connection", "Keep-Alive");
@@ -530,7 +530,7 @@ namespace MLWS
                         break;
                 }
 
-                request = new RestRequest(apiMethod.Endpoint(), Method.POST, DataFormat.Xml);
+                request = new RestRequest(apiMethod.Endpoint(), Method.POST);
 
                 //the following two are needed, otherwise it will disconnect after 100 seconds
                 request.AddHeader("Connection", "Keep-Alive");
@@ -549,12 +549,12 @@ namespace MLWS
 
         private BitmapImage CreateReducedImage(string imageFileName, uint resizeWidthTo, uint resizeHeightTo, ref string imageHash)
         {
-            var imagePath = Path.Combine(Path.GetDirectoryName(imageFileName), "ImageCache");
+            var cacheDirectory = Path.Combine(Path.GetDirectoryName(imageFileName), "ImageCache");
             var filename = Path.GetFileName(imageFileName);
-            var renamedOutput = Path.Combine(imagePath, filename);
-            if (!Directory.Exists(imagePath))
+            var renamedOutput = Path.Combine(cacheDirectory, filename);
+            if (!Directory.Exists(cacheDirectory))
             {
-                Directory.CreateDirectory(imagePath);
+                Directory.CreateDirectory(cacheDirectory);
             }
 
             ReduceImageSize(imageFileName, renamedOutput, resizeWidthTo, resizeHeightTo, ref imageHash, messageCallback);
@@ -563,19 +563,19 @@ namespace MLWS
             return new BitmapImage(new Uri(resizeWidthTo == 0 || resizeHeightTo == 0 ? imageFileName : renamedOutput, UriKind.RelativeOrAbsolute));
         }
 
-        private RestClient InitializeTrainClientDelete(TrainApiEnum apiMethod, DeviceConfiguration deviceName, out RestRequest request)
+        private RestClient InitializeTrainClientDelete(TrainApiEnum apiMethod, DeviceConfiguration deviceConfiguration, out RestRequest request)
         {
             try
             {
                 var client = new RestClient(ServerName + ":" + ServerPort);
 
-                request = new RestRequest(apiMethod.Endpoint(), Method.DELETE, DataFormat.Xml);
+                request = new RestRequest(apiMethod.Endpoint(), Method.DELETE);
 
                 //the following two are needed, otherwise it will disconnect after 100 seconds
                 request.AddHeader("Connection", "Keep-Alive");
                 request.AddHeader("Keep-Alive", "timeout=600");
 
-                if (deviceName?.DeviceName != null) { request.AddQueryParameter("device_name", deviceName?.DeviceName.ToString()); }
+                if (deviceConfiguration?.DeviceName != null) { request.AddQueryParameter("device_name", deviceConfiguration.DeviceName); }
                 request.RequestFormat = DataFormat.Json;
                 return client;
             }
@@ -591,7 +591,7 @@ namespace MLWS
             {
                 var client = new RestClient(ServerName + ":" + ServerPort);
 
-                request = new RestRequest(apiMethod.Endpoint(), Method.GET, DataFormat.Xml);
+                request = new RestRequest(apiMethod.Endpoint(), Method.GET);
 
                 //the following two are needed, otherwise it will disconnect after 100 seconds
                 request.AddHeader("Connection", "Keep-Alive");
@@ -600,8 +600,8 @@ namespace MLWS
                 if (projectDetails?.ProjectName != null) { request.AddQueryParameter("project_name", projectDetails.ProjectName); }
                 if (projectDetails?.ClassName != null) { request.AddQueryParameter("class_name", projectDetails.ClassName); }
                 if (projectDetails?.DataName != null) { request.AddQueryParameter("data_name", projectDetails.DataName); }
-                if (projectDetails != null && projectDetails.DesiredSizeX != 0) { request.AddQueryParameter("resize_x", projectDetails?.DesiredSizeX.ToString()); }
-                if (projectDetails != null && projectDetails.DesiredSizeY != 0) { request.AddQueryParameter("resize_y", projectDetails?.DesiredSizeY.ToString()); }
+                if (projectDetails != null && projectDetails.DesiredSizeX != 0) { request.AddQueryParameter("resize_x", projectDetails.DesiredSizeX.ToString()); }
+                if (projectDetails != null && projectDetails.DesiredSizeY != 0) { request.AddQueryParameter("resize_y", projectDetails.DesiredSizeY.ToString()); }
                 request.RequestFormat = DataFormat.Json;
                 return client;
             }
@@ -612,9 +612,9 @@ namespace MLWS
         }
 
         private static string JsonToSend(float pixelSize, string filename, string base64Image, uint anchorThreshold = 0, 
-            string direction = "", FeatureThresholds featureThresholds = null, string lamelaType = "exsolve", float? refineRange = null)
+            string direction = "", FeatureThresholds featureThresholds = null, string lamellaType = Api.Exsolve, float? refineRange = null)
         {
-            var data = new Lamella
+            var lamella = new Lamella
             {
                 FileName = filename,
                 PixelSize = pixelSize,
@@ -622,10 +622,10 @@ namespace MLWS
                 AnchorThreshold = anchorThreshold,
                 Direction = direction,
                 FeatureThresholds = featureThresholds,
-                LamellaType = lamelaType,
+                LamellaType = lamellaType,
                 RefineRange = refineRange
             };
-            return JsonConvert.SerializeObject(data);
+            return JsonConvert.SerializeObject(lamella);
         }
 
         /// <summary>
@@ -646,17 +646,17 @@ namespace MLWS
 
             using (var imageToReduce = new OpenCvSharp.Mat(imageFilename, OpenCvSharp.ImreadModes.Grayscale))
             {
-                var aspectRatioReduced = Math.Round(((double)imageToReduce.Width / imageToReduce.Height), 4);
-                var aspectRatioOrig = Math.Round(((double)resizeWidthTo / resizeHeightTo), 4);
+                var originalAspectRatio = Math.Round(((double)imageToReduce.Width / imageToReduce.Height), 4);
+                var targetAspectRatio = Math.Round(((double)resizeWidthTo / resizeHeightTo), 4);
 
-                if (aspectRatioReduced != aspectRatioOrig && msgCallback!=null)
+                if (originalAspectRatio != targetAspectRatio && msgCallback!=null)
                 {
-                    msgCallback(string.Format("WARNING: The image aspect ration is being changed for image {0} from {1} to {2}.", imageFilename, aspectRatioReduced, aspectRatioOrig), 1);
+                    msgCallback(string.Format("WARNING: The image aspect ration is being changed for image {0} from {1} to {2}.", imageFilename, originalAspectRatio, targetAspectRatio), 1);
                 }
 
-                var newSize = new OpenCvSharp.Size((double)resizeWidthTo, (double)resizeHeightTo);
+                var newSize = new OpenCvSharp.Size(resizeWidthTo, resizeHeightTo);
 
-                using (var reducedImage = imageToReduce.Resize(newSize, 0.0, 0.0, OpenCvSharp.InterpolationFlags.Linear))
+                using (var reducedImage = imageToReduce.Resize(newSize))
                 {
                     OpenCvSharp.Cv2.ImWrite(outputFilename, reducedImage);
                     if (imageHash != "Skip")
