@@ -172,32 +172,32 @@ namespace SegmentationData.Containers
 
             double minDist = double.MaxValue;
             int minVert = 0;
-            PolygonHierarchy vertToInsert = null;
+            PolygonHierarchy polygonToInsertInto = null;
             foreach (PolygonHierarchy h in allPolygons)
             {
                 var nVerts = h.PolygonPoints.Count;
                 for (int i = 0; i < h.PolygonPoints.Count; i++)
                 {
-                    var p1 = Mod(i - 1, nVerts);
+                    var previousIndex = Mod(i - 1, nVerts);
 
-                    double dist = DistanceToLineSegment(h.PolygonPoints[p1], h.PolygonPoints[i], fractionalXY);
+                    double dist = DistanceToLineSegment(h.PolygonPoints[previousIndex], h.PolygonPoints[i], fractionalXY);
                     if (dist < minDist)
                     {
                         minDist = dist;
                         minVert = i;
-                        vertToInsert = h;
+                        polygonToInsertInto = h;
                     }
                 }
             }
 
-            if (vertToInsert != null)
+            if (polygonToInsertInto != null)
             {
-                vertToInsert.PolygonPoints.Insert(minVert, fractionalXY);
+                polygonToInsertInto.PolygonPoints.Insert(minVert, fractionalXY);
 
                 var enumerator = tree.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    if (enumerator.Current.Value.Item1 == vertToInsert)
+                    if (enumerator.Current.Value.Item1 == polygonToInsertInto)
                     {
                         if (enumerator.Current.Value.Item2 >= minVert)
                         {
@@ -212,7 +212,7 @@ namespace SegmentationData.Containers
                             fractionalXY.X,
                             fractionalXY.Y,
                      },
-                     new KDTreeLeaf<PolygonHierarchy, int>(vertToInsert, minVert));
+                     new KDTreeLeaf<PolygonHierarchy, int>(polygonToInsertInto, minVert));
             }
         }
 

@@ -9,12 +9,12 @@ namespace SegmentationData.DataLoaders
 {
     public class ImageBlender
     {
-        public static byte[] blendImages(byte[] rawdata1, byte[] rawdata2, List<System.Windows.Media.Color> colors)
+        public static byte[] blendImages(byte[] greyImageData, byte[] labelImageData, List<System.Windows.Media.Color> colors)
         {
 
 
-            Mat grey = Cv2.ImDecode(rawdata1, ImreadModes.Grayscale);
-            Mat label = Cv2.ImDecode(rawdata2, ImreadModes.Grayscale);
+            Mat grey = Cv2.ImDecode(greyImageData, ImreadModes.Grayscale);
+            Mat label = Cv2.ImDecode(labelImageData, ImreadModes.Grayscale);
             
             var blendedImg= CreateOverlay(grey,label,colors);
      

@@ -28,8 +28,8 @@ namespace SegmentationData.DataLoaders
             string fnClass = GetTIFFileNameFromImage(fileName, classificationPostfix);
             string fnKey = GetTIFFileNameFromImage(fileName, keyPointPostfix);
 
-            Mat img1 = Mat.Zeros(new OpenCvSharp.Size(imgSize.Width, imgSize.Height),MatType.CV_8U);
-            Mat img2 = Mat.Zeros(new OpenCvSharp.Size(imgSize.Width, imgSize.Height), MatType.CV_8U);
+            Mat classMask = Mat.Zeros(new OpenCvSharp.Size(imgSize.Width, imgSize.Height),MatType.CV_8U);
+            Mat keyPointMask = Mat.Zeros(new OpenCvSharp.Size(imgSize.Width, imgSize.Height), MatType.CV_8U);
             foreach (AnnotationContainer annotation in annotations) {
                 var polys = new List<System.Windows.Media.PointCollection>();
                 var hierarchy = new List<HierarchyIndex>();
@@ -41,17 +41,17 @@ namespace SegmentationData.DataLoaders
 
                 if (annotation.IsAnchor)
                 {
-                    Cv2.DrawContours(img2, ptz, (int)-1,  (Scalar) annotation.Label, -1, LineTypes.Link8, hierarchy);
+                    Cv2.DrawContours(keyPointMask, ptz, -1,  (Scalar) annotation.Label, -1, LineTypes.Link8, hierarchy);
                 }
                 else
                 {
-                    Cv2.DrawContours(img1, ptz, (int)-1, (Scalar)annotation.Label, -1, LineTypes.Link8, hierarchy);
+                    Cv2.DrawContours(classMask, ptz, -1, (Scalar)annotation.Label, -1, LineTypes.Link8, hierarchy);
                 }
                 
             }
 
-            Cv2.ImWrite(fnClass, img1);
-            Cv2.ImWrite(fnKey, img2);
+            Cv2.ImWrite(fnClass, classMask);
+            Cv2.ImWrite(fnKey, keyPointMask);
         }
 
         public void MakeImageMask(System.Windows.Size imgSize, List<SegShape> segShapes, string fileName)
@@ -59,8 +59,8 @@ namespace SegmentationData.DataLoaders
             string fnClass = GetTIFFileNameFromImage(fileName, classificationPostfix);
             string fnKey = GetTIFFileNameFromImage(fileName, keyPointPostfix);
 
-            Mat img1 = Mat.Zeros(new OpenCvSharp.Size(imgSize.Width, imgSize.Height), MatType.CV_8U);
-            Mat img2 = Mat.Zeros(new OpenCvSharp.Size(imgSize.Width, imgSize.Height), MatType.CV_8U);
+            Mat classMask = Mat.Zeros(new OpenCvSharp.Size(imgSize.Width, imgSize.Height), MatType.CV_8U);
+            Mat keyPointMask = Mat.Zeros(new OpenCvSharp.Size(imgSize.Width, imgSize.Height), MatType.CV_8U);
             foreach (var segShape in segShapes)
             {
                 var hierarchy = new List<HierarchyIndex>();
@@ -72,14 +72,14 @@ namespace SegmentationData.DataLoaders
                     p => p.Select(x => new OpenCvSharp.Point(x.X, x.Y))
                 );
                 if (segShape.IsAnchor)
-                    Cv2.DrawContours(img2, ptz, -1, (Scalar)segShape.Label, -1, LineTypes.Link8, hierarchy);
+                    Cv2.DrawContours(keyPointMask, ptz, -1, (Scalar)segShape.Label, -1, LineTypes.Link8, hierarchy);
                 else
-                    Cv2.DrawContours(img1, ptz, -1, (Scalar)segShape.Label, -1, LineTypes.Link8, hierarchy);
+                    Cv2.DrawContours(classMask, ptz, -1, (Scalar)segShape.Label, -1, LineTypes.Link8, hierarchy);
 
             }
 
-            Cv2.ImWrite(fnClass, img1);
-            Cv2.ImWrite(fnKey, img2);
+            Cv2.ImWrite(fnClass, classMask);
+            Cv2.ImWrite(fnKey, keyPointMask);
         }
 
         public void DeleteImageMask(string fileName) {

@@ -50,10 +50,10 @@ namespace SegmentationData.DataLoaders {
             }
 
             if (!ImageCache.IsAvailable(filename)) {
-                System.Drawing.Image saveImage = System.Drawing.Image.FromFile(filename);
-                this.Image = ToBitmapImage(saveImage);
+                System.Drawing.Image loadedImage = System.Drawing.Image.FromFile(filename);
+                this.Image = ToBitmapImage(loadedImage);
 #pragma warning disable CA1416 // Validate platform compatibility
-                saveImage.Dispose();
+                loadedImage.Dispose();
 #pragma warning restore CA1416 // Validate platform compatibility
                 ImageCache.Save(filename, this.Image);
             }

@@ -132,16 +132,16 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
          */
         private static byte[] ConvertRawFormat(byte[] rawData, int pixelHeight, int pixelWidth, MatType inputMatType, MatType outputMatType, double alpha = 1, double beta = 0)
         {
-            Mat matUnsigned = Mat.FromPixelData(pixelHeight, pixelWidth, inputMatType, rawData);
-            Mat matSigned = new Mat(pixelHeight, pixelWidth, outputMatType);
-            matUnsigned.ConvertTo(matSigned, outputMatType, alpha, beta);
-            matUnsigned.Dispose();
+            Mat inputMat = Mat.FromPixelData(pixelHeight, pixelWidth, inputMatType, rawData);
+            Mat outputMat = new Mat(pixelHeight, pixelWidth, outputMatType);
+            inputMat.ConvertTo(outputMat, outputMatType, alpha, beta);
+            inputMat.Dispose();
 
-            int bufferSize = pixelHeight * pixelWidth * matSigned.ElemSize();
-            var rawDataSigned = new byte[bufferSize];
-            Marshal.Copy(matSigned.Data, rawDataSigned, 0, bufferSize);
+            int bufferSize = pixelHeight * pixelWidth * outputMat.ElemSize();
+            var outputData = new byte[bufferSize];
+            Marshal.Copy(outputMat.Data, outputData, 0, bufferSize);
 
-            return rawDataSigned;
+            return outputData;
         }
 
         public virtual byte[] RawData

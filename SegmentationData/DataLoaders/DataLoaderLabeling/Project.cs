@@ -90,7 +90,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
             }
             catch (OperationTimeoutException)
             {
-                throw new ImageLoadingException($"Unable to load the image");
+                throw new ImageLoadingException("Unable to load the image");
             }
         }
 

@@ -57,11 +57,11 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
             }
 
             Color color = (Color)ColorConverter.ConvertFromString(deviceSegment?.Color);
-            ManagedLabel managedMaterial = new ManagedLabel(label.Name, color, label.Identifier);
+            ManagedLabel managedLabel = new ManagedLabel(label.Name, color, label.Identifier);
 
             try
             {
-                managedProject.insertSeriesLabel(managedMaterial, managedSeries.getId(), label.Index);
+                managedProject.insertSeriesLabel(managedLabel, managedSeries.getId(), label.Index);
                 DeviceSegments.Add(deviceSegment);
             }
             catch (IOLException)
@@ -160,7 +160,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
             Image loaderImage = (Image)image;
             loaderImage.RawData = imageBuffer;
 
-            ManagedImageBuffer imgBuffer = new ManagedImageBuffer((uint)imageBuffer.LongLength);
+            ManagedImageBuffer imgBuffer = new ManagedImageBuffer((ulong)imageBuffer.LongLength);
             imgBuffer.setData(imageBuffer);
 
             image.LastUpdated = DateTime.UtcNow;
