@@ -33,15 +33,12 @@ namespace SegmenterZoom.Component
 
         private void SendThumbnailRangeEvent()
         {
-            var sv = GetInnerStackPanel(listThumbs)
-                ;
-            int index1 = (int)sv.HorizontalOffset;
-            int w = (int)(sv.HorizontalOffset + sv.ViewportWidth);
+            var panel = GetInnerStackPanel(listThumbs);
 
             Messenger.Default.Send(new ThumbnailLoadEvent()
             {
-                MinIndex = index1,
-                MaxIndex = w
+                MinIndex = (int)panel.HorizontalOffset,
+                MaxIndex = (int)(panel.HorizontalOffset + panel.ViewportWidth)
             });
         }
 
