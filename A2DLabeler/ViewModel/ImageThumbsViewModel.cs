@@ -195,7 +195,7 @@ namespace SegmenterZoom.ViewModel
                         if (deviceTrainedVersionImageList.Count > 0)
                         {
                             var imageName = Path.GetFileNameWithoutExtension(deviceImage.FileName);
-                            presentOnServerDb = deviceTrainedVersionImageList.Select(x => x.Name).Contains(imageName);
+                            presentOnServerDb = deviceTrainedVersionImageList.Select(x => serverName + "_" + x.Name).Contains(imageName);
                         }
                     }
 
@@ -585,7 +585,7 @@ namespace SegmenterZoom.ViewModel
                             {
                                 foreach(var imageThumb in ImageThumbDbCollection)
                                 {
-                                    bool presentOnServerDb = deviceTrainedVersionImageList.Select(x => x.Name).Contains(Path.GetFileNameWithoutExtension(imageThumb.FileName));
+                                    bool presentOnServerDb = deviceTrainedVersionImageList.Select(x => serverName + "_" + x.Name).Contains(Path.GetFileNameWithoutExtension(imageThumb.FileName));
                                     imageThumb.IsSelectedVersionVisible = presentOnServerDb;
 
                                 }
