@@ -203,7 +203,7 @@ namespace MLWS
                 else
                 {
                     var errorData = GetDataFromJson(response.Content);
-                    throw new JsonException(errorData.Error + " : " + errorData.ErrorMessage);
+                    throw new JsonException(errorData == null ? response.StatusCode + " : " + response.StatusDescription : errorData.Error + " : " + errorData.ErrorMessage);
                 }
             }
             var jsonResponse = response.Content;
@@ -248,7 +248,7 @@ namespace MLWS
                 else
                 {
                     var errorData = GetDataFromJson(response.Content);
-                    throw new JsonException(errorData.Error + " : " + errorData.ErrorMessage);
+                    throw new JsonException(errorData == null ? response.StatusCode + " : " + response.StatusDescription : errorData.Error + " : " + errorData.ErrorMessage);
                 }
             }
             var jsonResponse = response.Content;
@@ -281,7 +281,7 @@ namespace MLWS
                     else
                     {
                         var errorData = GetDataFromJson(response.Content);
-                        throw new JsonException(errorData.Error + " : " + errorData.ErrorMessage);
+                        throw new JsonException(errorData == null ? response.StatusCode + " : " + response.StatusDescription : errorData.Error + " : " + errorData.ErrorMessage);
                     }
                 }
 

@@ -132,6 +132,15 @@ namespace A2DLabeler.Tests
 
             server.Stop();
             Assert.Throws<JsonException>(() => webService.GetDeviceConfiguration());
+
+            // an error status with an empty body is reported by its status
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{server.Port}/");
+                listener.Start();
+                listener.BeginGetContext(result => { var context = listener.EndGetContext(result); context.Response.StatusCode = 503; context.Response.Close(); }, null);
+                Assert.StartsWith("ServiceUnavailable", Assert.Throws<JsonException>(() => webService.GetDeviceConfiguration()).Message);
+            }
         }
 
         private void Post(string endpoint, object body)
