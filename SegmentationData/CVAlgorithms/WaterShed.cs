@@ -65,6 +65,11 @@ namespace SegmentationData.CVAlgorithms
                 out HierarchyIndex[] hierarchy,
                 RetrievalModes.Tree,
                 ContourApproximationModes.ApproxSimple);
+            cvImage.Dispose();
+            colorWatershedInput.Dispose();
+            smoothImage.Dispose();
+            floodedMarkers.Dispose();
+            binPolyResult.Dispose();
 
             if (polys.Length > 0)
             {

@@ -279,7 +279,7 @@ namespace SegmentationData.Containers
                      test.Y,
                 },
                 1);
-                return new System.Windows.Point(result[0].Point[0], result[0].Point[1]);
+                return result.Length == 0 ? (System.Windows.Point?)null : new System.Windows.Point(result[0].Point[0], result[0].Point[1]);
             }
             return null;
         }
@@ -295,7 +295,7 @@ namespace SegmentationData.Containers
                             test.Y,
                 },
                 1);
-                return result[0].Value;
+                return result.Length == 0 ? null : result[0].Value;
             }
             return null;
         }
@@ -325,7 +325,7 @@ namespace SegmentationData.Containers
 
             foreach (PolygonHierarchy h in enclosingPolys)
             {
-                if (h.Children.Count == 0)
+                if (!h.Children.Exists(enclosingPolys.Contains))
                 {
                     return h;
                 }
@@ -358,6 +358,7 @@ namespace SegmentationData.Containers
             VisualObject = new Path();
             VisualObject.Stroke = new SolidColorBrush(StrokeBrush);
             VisualObject.Fill = new SolidColorBrush(FillBrush);
+            VisualObject.StrokeThickness = StrokeThickness;
             var gg = new GeometryGroup();
             gg.FillRule = FillRule.EvenOdd;
             foreach (PolygonHierarchy polygon in allPolygons)

@@ -39,7 +39,7 @@ namespace SegmentationData.DataLoaders
             try
             {
                 XmlSerializer xs = new XmlSerializer(typeof(List<SerializedAnnotation>));
-                using (FileStream rd = new FileStream(fileName, FileMode.Open))
+                using (FileStream rd = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     var list = (List<SerializedAnnotation>)xs.Deserialize(rd);
                     return list.Select(a =>

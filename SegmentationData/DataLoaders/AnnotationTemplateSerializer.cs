@@ -17,7 +17,7 @@ namespace SegmentationData.DataLoaders
                 if (File.Exists(fileName))
                 {
                     XmlSerializer xs = new XmlSerializer(typeof(AnnotationTemplate));
-                    using (FileStream rd = new FileStream(fileName, FileMode.Open))
+                    using (FileStream rd = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                     {
                         var template = (AnnotationTemplate)xs.Deserialize(rd);
                         template.PopulationDictFromList();

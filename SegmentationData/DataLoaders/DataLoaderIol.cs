@@ -47,7 +47,7 @@ namespace SegmentationData.DataLoaders {
 
         public void GetNextQuery() {
             var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = this.project?.Path };
-            dialog.ShowDialog();
+            if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
             LoadImagesList(dialog.SelectedPath);
             LoadAnnotationTemplate();
         }

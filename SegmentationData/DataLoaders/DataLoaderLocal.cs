@@ -58,7 +58,7 @@ namespace SegmentationData.DataLoaders {
 
             FolderBrowserDialog dialog = new FolderBrowserDialog();
             dialog.SelectedPath = this.imagesFolder;
-            dialog.ShowDialog();
+            if (dialog.ShowDialog() != DialogResult.OK) return;
             this.imageIndex = 0;
             this.imagesFolder = dialog.SelectedPath;
             LoadImagesList(this.imagesFolder);
@@ -178,6 +178,8 @@ namespace SegmentationData.DataLoaders {
             if (Directory.Exists(folder)) {
                 this.imagesFolder = folder;
                 this.Images = new List<string>(Directory.GetFiles(folder, this.imagesWildcard));
+                this.CurrentImage = null;
+                this.CurrentPixelSize = null;
 
                 CurrentImageIndex = -1;
                 SelectImage(0);

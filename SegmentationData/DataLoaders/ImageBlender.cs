@@ -17,8 +17,11 @@ namespace SegmentationData.DataLoaders
             Mat label = Cv2.ImDecode(labelImageData, ImreadModes.Grayscale);
             
             var blendedImg= CreateOverlay(grey,label,colors);
+            grey.Dispose();
+            label.Dispose();
      
-            return blendedImg.ToBytes();
+            using (blendedImg)
+                return blendedImg.ToBytes();
 
         }
         private static Mat CreateOverlay(Mat grey, Mat label, List<System.Windows.Media.Color> colors)
@@ -36,6 +39,11 @@ namespace SegmentationData.DataLoaders
             double b = 1.0 - a;
             Mat result = new Mat();
             Cv2.AddWeighted(grey3, a, added, b, 0, result);
+            colored.Dispose();
+            grey3.Dispose();
+            mask.Dispose();
+            mult.Dispose();
+            added.Dispose();
             return result;
         }
         private static Mat ColorizeLabelImage(Mat label, List<System.Windows.Media.Color> colors)

@@ -52,6 +52,8 @@ namespace SegmentationData.DataLoaders
 
             Cv2.ImWrite(fnClass, classMask);
             Cv2.ImWrite(fnKey, keyPointMask);
+            classMask.Dispose();
+            keyPointMask.Dispose();
         }
 
         public void MakeImageMask(System.Windows.Size imgSize, List<SegShape> segShapes, string fileName)
@@ -80,6 +82,8 @@ namespace SegmentationData.DataLoaders
 
             Cv2.ImWrite(fnClass, classMask);
             Cv2.ImWrite(fnKey, keyPointMask);
+            classMask.Dispose();
+            keyPointMask.Dispose();
         }
 
         public void DeleteImageMask(string fileName) {

@@ -38,6 +38,7 @@ namespace SegmentationData.DataLoaders
             }
 
             Cv2.ImWrite(fileName, img);
+            img.Dispose();
         }
 
         public void MakeImageMask(System.Windows.Size imgSize, List<SegShape> segShapes, string fileName)

@@ -33,7 +33,7 @@ namespace SegmentationData.DataLoaders
                 XmlSerializer xs = new XmlSerializer(typeof(List<PolygonContainer>));
                 if (File.Exists(fileName))
                 {
-                    using (FileStream rd = new FileStream(fileName, FileMode.Open))
+                    using (FileStream rd = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                     {
                         var list = (List<PolygonContainer>)xs.Deserialize(rd);
                         for (int i = 0; i < list.Count; i++)
@@ -49,9 +49,9 @@ namespace SegmentationData.DataLoaders
                 }
                 return null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                throw new IOException("Cannot deserialize polygons", ex);
             }
         }
 

@@ -30,7 +30,7 @@ namespace SegmentationData.DataLoaders {
 
             using (Tiff tiff = Tiff.Open(filename, "r")) {
                 // find the correct tag.
-                FieldValue[] value = tiff.GetField((TiffTag) 34683);
+                FieldValue[] value = tiff?.GetField((TiffTag) 34683);
                 // check it is available.
                 if (value != null) {
                     try {

@@ -97,6 +97,12 @@ namespace A2DLabeler.Tests
             browser.SynchronizeProject(folder, new Progress());
             Assert.Empty(restoreErrors);
             Assert.Equal(2, GraySeries(browser.OpenProject(folder)).Images.Count);
+
+            // a missing folder's collection cannot be copied: the message says why
+            var saveErrors = new List<string>();
+            Messenger.Default.Register<NotificationEvent>(saveErrors, e => { if (e.NotificationMessage.StartsWith("Error saving")) saveErrors.Add(e.NotificationMessage); });
+            browser.SynchronizeProject(Path.Combine(folder, "missing"), new Progress());
+            Assert.StartsWith("Error saving the data collection, the directory of file", Assert.Single(saveErrors));
         }
 
         [Fact]
@@ -116,7 +122,7 @@ namespace A2DLabeler.Tests
         }
 
         [Fact]
-        public void TiffReader_ReadsThePixelSizeOfTheMetadataUnderAnyCulture()
+        public void TiffReader_ReadsThePixelSizeOfTheMetadataUnderAnyCulture_AndNoneFromAFileThatIsNoTiff()
         {
             const TiffTag feiMetadata = (TiffTag)34683;
             string file = Path.Combine(folder, "fei.tif");
@@ -142,6 +148,12 @@ namespace A2DLabeler.Tests
             {
                 CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                 Assert.Equal(new System.Windows.Size(1.5e-9, 2.5e-9), new TiffReader(file, cache).PixelSize);
+
+                // a file that is no TIFF has no metadata
+                string text = Path.Combine(folder, "text.tif");
+                File.WriteAllText(text, "not an image");
+                cache.Save(text, null);
+                Assert.Null(new TiffReader(text, cache).PixelSize);
             }
             finally
             {

@@ -117,6 +117,8 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                 int bufferSize = pixelHeight * pixelWidth * mat16.ElemSize();
                 var rawData16 = new byte[bufferSize];
                 Marshal.Copy(mat16.Data, rawData16, 0, bufferSize);
+                mat32.Dispose();
+                mat16.Dispose();
 
                 return (rawData16, ManagedImageMedia.PrimitiveType.TYPE_UINT16);
             }
@@ -140,6 +142,7 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
             int bufferSize = pixelHeight * pixelWidth * outputMat.ElemSize();
             var outputData = new byte[bufferSize];
             Marshal.Copy(outputMat.Data, outputData, 0, bufferSize);
+            outputMat.Dispose();
 
             return outputData;
         }

@@ -67,10 +67,6 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                 {
                     Messenger.Default.Send(new NotificationEvent(AlertLevel.Warning, "Error saving the data collection, permission denied"));
                 }
-                else if (ex is IOException || ex is ArgumentException || ex is ArgumentNullException || ex is NotSupportedException)
-                {
-                    Messenger.Default.Send(new NotificationEvent(AlertLevel.Warning, "Error saving the data collection"));
-                }
                 else if (ex is PathTooLongException)
                 {
                     Messenger.Default.Send(new NotificationEvent(AlertLevel.Warning, "Error saving the data collection, the path is too long"));
@@ -78,6 +74,10 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                 else if (ex is DirectoryNotFoundException || ex is FileNotFoundException)
                 {
                     Messenger.Default.Send(new NotificationEvent(AlertLevel.Warning, "Error saving the data collection, the directory of file " + databaseFile + " cannot be found"));
+                }
+                else if (ex is IOException || ex is ArgumentException || ex is ArgumentNullException || ex is NotSupportedException)
+                {
+                    Messenger.Default.Send(new NotificationEvent(AlertLevel.Warning, "Error saving the data collection"));
                 }
                 else
                 {
@@ -104,10 +104,6 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                     {
                         Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection, permission denied"));
                     }
-                    else if (ex is IOException || ex is ArgumentException || ex is ArgumentNullException || ex is NotSupportedException)
-                    {
-                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection"));
-                    }
                     else if (ex is PathTooLongException)
                     {
                         Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection, the path is too long"));
@@ -115,6 +111,10 @@ namespace SegmentationData.DataLoaders.DataLoaderLabeling
                     else if (ex is DirectoryNotFoundException || ex is FileNotFoundException)
                     {
                         Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection, the directory of file " + databaseFile + " cannot be found"));
+                    }
+                    else if (ex is IOException || ex is ArgumentException || ex is ArgumentNullException || ex is NotSupportedException)
+                    {
+                        Messenger.Default.Send(new NotificationEvent(AlertLevel.Information, "Error restoring the data collection"));
                     }
                     else throw;
                 }
