@@ -70,6 +70,9 @@ namespace SegmenterZoom.Component
                         notification.Title = "Error";
                         break;
                     case AlertLevel.Critical:
+                        notification.IconMessage = (ControlTemplate)FindResource("status.danger.circular");
+                        notification.Title = "Critical";
+                        break;
                     default:
                         break;
                 }

@@ -117,6 +117,7 @@ namespace SegmenterZoom.ViewModel
                     PendingDevice = new Models.Device(device.IsReadOnly)
                     {
                         Name = device.Name,
+                        TrainingTarget = device.TrainingTarget,
                         Keypoints = device.Keypoints,
                         KeypointWeights = device.KeypointWeights,
                         KeypointDiameter = device.KeypointDiameter,
@@ -506,7 +507,7 @@ namespace SegmenterZoom.ViewModel
 	                var deviceConfiguration = new DeviceConfiguration
 	                {
 		                DeviceName = device.Name,
-		                TargetName = "",
+		                TargetName = device.TrainingTarget ?? "",
 		                ClassNames = classNames,
 
 		                ClassColors = classColors,

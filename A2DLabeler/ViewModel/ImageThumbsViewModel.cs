@@ -167,6 +167,7 @@ namespace SegmenterZoom.ViewModel
             {
                 Messenger.Default.Send(new NotificationEvent(SegmentationData.Events.AlertLevel.Warning,
                     "Image Thumbs: Folder does not exist. " + folderPath));
+                filesInFolderCount = 0;
                 return;
             }
 
@@ -804,6 +805,11 @@ namespace SegmenterZoom.ViewModel
             Cv2.AddWeighted(image, alpha, overlay, beta, 0.0, overlay);
 
             Cv2.ImWrite(imageFileName + "f", overlay);
+            overlay.Dispose();
+            zeroMat.Dispose();
+            clsImg.Dispose();
+            kptImg.Dispose();
+            image.Dispose();
 
         }
 

@@ -59,7 +59,7 @@ namespace SegmenterZoom.ViewModel
         private void ReceiveInitProjectEvent(InitProjectEvent initProjectEvent)
         {
             isCanceled = false;
-            progressValue = 0;
+            SynchronizationProgress = 0;
             ProgressMessage = "";
             ProgressMessage = "Creating data collection...";
 

@@ -155,10 +155,12 @@ namespace SegmenterZoom.ViewModel
         {
             this.SpinnerVisibility = System.Windows.Visibility.Hidden;
             this.LoadingMessage = loadingEvent.Message;
-            await System.Threading.Tasks.Task.Delay(System.TimeSpan.FromSeconds(2)).ContinueWith(t =>
-                {
-                    this.LoadingVisibility = System.Windows.Visibility.Hidden;
-                });
+            await System.Threading.Tasks.Task.Delay(System.TimeSpan.FromSeconds(2));
+            // a loading started meanwhile shows its spinner and stays shown
+            if (this.SpinnerVisibility == System.Windows.Visibility.Hidden)
+            {
+                this.LoadingVisibility = System.Windows.Visibility.Hidden;
+            }
         }
 
         #endregion

@@ -533,6 +533,8 @@ namespace SegmenterZoom.ViewModel
                 catch (NullReferenceException)
                 {
                     Messenger.Default.Send(new NotificationEvent(AlertLevel.Error, "The data collection contains no labeling tasks or corrupted ones"));
+                    ProjectReady = false;
+                    return;
                 }
             }
             else
@@ -2320,10 +2322,11 @@ namespace SegmenterZoom.ViewModel
                     RemoveControlPoints();
                 }
 
-                selectedShape = polygonPath;
+                // a removed polygon is not selected
+                selectedShape = polygonPath.Points.Count < MinimumPointsInPolygon ? null : polygonPath;
                 addControlPointsToSelection();
 
-                SetShapeOpacity(selectedShape, selectedShapeOpacity);
+                SetShapeOpacity(polygonPath, selectedShapeOpacity);
                 polygonPath = null;
             }
 

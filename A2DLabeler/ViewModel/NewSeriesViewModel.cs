@@ -133,6 +133,9 @@ namespace SegmenterZoom.ViewModel
             // must be unique
             if (!IsNameUnique()) return false;
 
+            // must be usable as a file name
+            if (IsNameReserved()) return false;
+
             // must have at least one entry
             if (Labels.Count == 0) return false;
 

@@ -20,7 +20,7 @@ namespace SegmenterZoom.ViewModel
             get { return newMessageIconVisibility; }
             set
             {
-                if (notificationsVisibility != Visibility.Visible) return;
+                if (notificationsVisibility != Visibility.Visible && value == Visibility.Visible) return;
                 newMessageIconVisibility = value;
                 RaisePropertyChanged(() => NewMessageIconVisibility);
             }

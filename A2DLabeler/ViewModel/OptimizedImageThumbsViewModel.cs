@@ -51,6 +51,7 @@ namespace SegmenterZoom.ViewModel
                         LoadingMessage = "Loading the thumbnails...",
                         LoadingSpinnerVisibility = Visibility.Visible
                     });
+            string endMessage = "Thumbnails loaded";
             try
             {
                 int startIndex = Math.Max(thumbnailLoadEvent.MinIndex, 0);
@@ -59,7 +60,7 @@ namespace SegmenterZoom.ViewModel
                 for (int i = 0; i < dataLoader.TotalImages; i++)
                 {
 
-                    if (i < startIndex || i > endIndex)
+                    if (i < startIndex || i >= endIndex)
                     {
                         if (ImageThumbCollection[i] != null)
                         {
@@ -74,11 +75,12 @@ namespace SegmenterZoom.ViewModel
             catch (Exception e)
             {
                 Console.WriteLine("Thumbnail load failed: {0}", e.Message);
+                endMessage = "Thumbnail load failed: " + e.Message;
             }
 
             Messenger.Default.Send(new LoadingEndedEvent()
             {
-                Message = "Thumbnails loaded"
+                Message = endMessage
             });
         }
 

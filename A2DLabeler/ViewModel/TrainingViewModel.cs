@@ -247,7 +247,7 @@ namespace SegmenterZoom.ViewModel
                 Messenger.Default.Send(new SaveAnnotationsRequestedEvent { SaveAnnotationsRequested = true });
 
                 var device = ServiceLocator.Current.GetInstance<MainViewModel>().SelectedDevice;
-                this.projectName = device.Name + "_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm");
+                this.projectName = device.Name + "_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm");
                 if (this.UploadTrainingData())
                 {
                     this.CreateProject(this.projectName, device.Name);
@@ -445,6 +445,7 @@ namespace SegmenterZoom.ViewModel
                 if (apiResponses != null && apiResponses.Count == 0)
                 {
                     Messenger.Default.Send(new NotificationEvent(AlertLevel.Error, "No data was added to the training set."));
+                    return false;
                 }
 
                 if (apiResponses.Count != trainingScope.DataSetList.Count)
@@ -736,6 +737,7 @@ namespace SegmenterZoom.ViewModel
             catch (Exception exception)
             {
                 Messenger.Default.Send(new NotificationEvent(AlertLevel.Error, exception.Message));
+                throw;
             }
         }
     }

@@ -38,6 +38,14 @@ namespace A2DLabeler.Tests
             Assert.Equal(empty, created);
             Assert.Equal(100, initializing.SynchronizationProgress);
             Assert.Equal("cells", new ProjectBrowser().OpenProject(empty).Name);
+
+            // the next creation's progress starts again from 0
+            var progress = new System.Collections.Generic.List<double>();
+            initializing.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(initializing.SynchronizationProgress)) progress.Add(initializing.SynchronizationProgress); };
+            string other = Directory.CreateDirectory(Path.Combine(folder, "other")).FullName;
+            IolWrapperTests.WriteTiff(other, "b.tif", 8, new byte[] { 30, 40 });
+            Messenger.Default.Send(new InitProjectEvent { ProjectPath = other, Name = "more" });
+            Assert.Equal(0, progress[0]);
         }
     }
 }

@@ -1,13 +1,17 @@
 using System.IO;
 using System.Threading.Tasks;
 using System.Net;
+using System.Windows;
+using GalaSoft.MvvmLight.Messaging;
+using SegmenterZoom.Events;
 using SegmenterZoom.FeatureToggles;
 using SegmenterZoom.Utilities;
+using SegmenterZoom.ViewModel;
 using Xunit;
 
 namespace A2DLabeler.Tests
 {
-    /// <summary>The program's code that runs without WPF: licence check, files, feature toggles, the ML server's device list.</summary>
+    /// <summary>The program's code that runs without WPF: licence check, files, feature toggles, the notification and loading areas, the ML server's device list.</summary>
     public class ProgramTests
     {
         [Fact]
@@ -51,6 +55,32 @@ namespace A2DLabeler.Tests
             Assert.False(new IOLFeatureToggle().FeatureEnabled);
             Assert.False(new LabelerUiFeatureToggle().FeatureEnabled);
             Assert.Equal("Device Segmenter", ProductInfo.GetProductName());
+        }
+
+        [Fact]
+        public void TheNewMessageIconHidesWithTheNotifications()
+        {
+            var notifications = new NotificationAreaViewModel { MessageCount = 1 };
+            Assert.Equal(Visibility.Visible, notifications.NewMessageIconVisibility);
+
+            notifications.NotificationsVisibility = Visibility.Collapsed;
+
+            Assert.Equal(Visibility.Collapsed, notifications.NewMessageIconVisibility);
+        }
+
+        [Fact]
+        public async Task TheLoadingAreaHidesTwoSecondsAfterTheLoadingEnded_UnlessAnotherLoadingStarted()
+        {
+            var loading = new LoadingAreaViewModel();
+            Messenger.Default.Send(new LoadingStartedEvent { LoadingMessage = "Loading the thumbnails..." });
+            Messenger.Default.Send(new LoadingEndedEvent { Message = "Thumbnails loaded" });
+            Messenger.Default.Send(new LoadingStartedEvent { LoadingMessage = "Loading the thumbnails..." });
+            await Task.Delay(2500);
+            Assert.Equal(Visibility.Visible, loading.LoadingVisibility);
+
+            Messenger.Default.Send(new LoadingEndedEvent { Message = "Thumbnails loaded" });
+            await Task.Delay(2500);
+            Assert.Equal(Visibility.Hidden, loading.LoadingVisibility);
         }
 
         [Fact]
